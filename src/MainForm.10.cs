@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Drawing.Printing;
 using System.IO;
+using System.Collections.Generic;
 using System.IO.Ports;
 
 using Microsoft.WindowsAPICodePack.Dialogs;
@@ -417,6 +418,27 @@ namespace VeltaRia
             return selPath;
         }
         //
+        //
+        //　設定ファイル名（システムフォルダ配下）
+        //
+        string Get_SystemFileName(int no)
+        {
+            return Get_SystemFolder() + "\\System\\" + SOFTWARE_NAME + "_" + no.ToString("D02") + ".txt";
+        }
+        //
+        //　プリセットファイル名（pri = 0..98 → "01".."99"）
+        //
+        string Get_PrisetFileName(int pri)
+        {
+            return Get_SystemFolder() + "\\Preset\\Preset_" + (pri + 1).ToString("D02") + ".txt";
+        }
+        //
+        //　コントロール名 "..._<ch>_<suffix>" からチャンネル番号(0～3)を取得（n = 接尾辞の文字数）
+        //
+        int Get_FuncName2ChNo(string name, int n)
+        {
+            return name[name.Length - n - 2] - '1';
+        }
         string Get_CurrentWorkingFolder()
         {
             return Directory.GetCurrentDirectory();
@@ -576,7 +598,8 @@ namespace VeltaRia
             //OKボタンがクリックされたとき
             if (openDlg.ShowDialog() == DialogResult.OK)
             {
-                return (openDlg.FileName.ToString());
+                // Callers split the path on '\', so a '/' path (as Mono's dialog gives) is mapped to it.
+                return (openDlg.FileName.ToString().Replace('/', '\\'));
             }
             else
             {
@@ -613,7 +636,8 @@ namespace VeltaRia
             //OKボタンがクリックされたとき
             if (saveDlg.ShowDialog() == DialogResult.OK)
             {
-                return (saveDlg.FileName);
+                // Callers split the path on '\', so a '/' path (as Mono's dialog gives) is mapped to it.
+                return (saveDlg.FileName.Replace('/', '\\'));
             }
             else
             {
@@ -655,6 +679,30 @@ namespace VeltaRia
                     MessageBox.Show(msg, this.Text, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     break;
             }
+        }
+        //　ログメッセージ（1:通常, 5:終了, 7:エラー → エラー履歴と警告一覧にも）
+        //
+        private const int LOG_ERR_MAX = 500;
+        private List<string> s_SL_MassLog = new List<string>();
+        private List<string> s_SL_ErrLog = new List<string>();
+        void Set_LogMessage(int level, string msg)
+        {
+            string wms = DateTime.Now.ToString("yy/MM/dd  HH:mm:ss") + " | " + msg;
+            s_SL_MassLog.Add(wms);
+            SL_MassLog_lst.Items.Add(wms);
+            Set_LogCursolUnder(SL_MassLog_lst);
+            if (level == 7)
+            {
+                s_SL_ErrLog.Add(wms);
+                SL_ErrLog_lst.Items.Add(wms);
+                Set_LogCursolUnder(SL_ErrLog_lst);
+                Top_Warning_cmb.Items.Add(wms);
+                Top_Warning_cmb.Text = wms;
+            }
+        }
+        void Set_LogCursolUnder(ListBox lst)
+        {
+            lst.SelectedIndex = lst.Items.Count - 1;
         }
         //  YesNo：メッセージ ＆ answer
         //    return＝1:Yes, 0:No
@@ -698,6 +746,20 @@ namespace VeltaRia
         //////////////////////////////////////////////////////////////////////////////
         //　デバッグ用 時間計測
         //////////////////////////////////////////////////////////////////////////////
+        private const string DEB_COM_MEAS = "MEAS?";
+        private const string DEB_COM_OUT_ON = "OUTP ON";
+        private const string DEB_COM_OUT_OF = "OUTP OFF";
+        private const string DEB_COM_LOCAL = "SYST:LOC";
+        private const string DEB_COM_IDN = "*IDN?";
+        private const string DEB_COM_CLS = "*CLS?";
+        private int b_TskUnitState = 0;
+        private bool s_DebManual = false;
+        private bool d_Deb_IfMode = false;
+        private double d_Deb_PSWvolt = 100.0;
+        private Stopwatch d_Deb_Stw = new Stopwatch();
+        private long d_Deb_mSecNow = 0, d_Deb_mSecMax = 0;
+        private int d_Deb_mSecCnt = 0;
+
         void Deb_Stopwatch_Start()
         {
             d_Deb_Stw.Reset();

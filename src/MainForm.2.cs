@@ -1,4 +1,3 @@
-using Microsoft.WindowsAPICodePack.Shell;
 
 using System;
 using System.IO;
@@ -913,6 +912,29 @@ namespace VeltaRia
             ldch.b_Seq_StepNo = row + 1;
             ldch.b_Seq_Esec = 0;
             return true;
+        }
+        private const string PATTTERN_HEAD = "DRAVEVIK_EasyPat";
+        private string s_PE_LoadErr = "";
+        private string s_PE_Name_Str = "";
+        private string s_ReadErr_Msg = "";
+        private enum FormMsg_id { none_setting = 15, load_error = 16 }
+        private enum LdData_id { SYSTEM_ = 0 }
+        private enum ProgErrMain_id { header = 0, Version = 1, Timeunit = 2, Cycle = 3 }
+        private enum ProgErrStep_id { time = 1, val = 2 }
+        private enum ProgErrSub_id { head = 0, Cyclecnt = 1, power = 2, Timeunit = 3 }
+        private string[] s_PrgErrMain_Msg = new string[] {
+            "ヘッダー", "バージョン", "時間単位", "サイクル数",
+            "2行目の項目数", "周波数", "C.F.", "P.F.", "CP応答", "モード",
+            "3行目の項目数", "ON位相", "OFF位相", "BW",
+            "4行目の項目数", "判定 電圧下限", "判定 電圧上限", "判定 電流下限", "判定 電流上限", "判定 電力下限", "判定 電力上限",
+            "ステップ数" };
+        private string[] s_PrgErrStep_Msg = new string[] { "項目数", "時間", "設定値", "ランプ", "入力" };
+        private string[] s_PrgErrSub_Msg = new string[] { " : 書式が違います", " : 数値ではありません", " : 範囲外です", " : 選択できない値です" };
+
+        private bool Set_PatErrMsg(int mno)
+        {
+            s_PE_LoadErr = s_PE_LoadErr + "\r\n　" + s_PrgErrMain_Msg[mno] + s_PrgErrSub_Msg[(int)ProgErrSub_id.head];
+            return false;
         }
         private bool Set_PatErrMsg(int mno, int sno)
         {

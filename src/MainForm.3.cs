@@ -139,7 +139,7 @@ namespace VeltaRia
             if (sa[0].Trim().Length == 0) { return true; }
             // This count check comes after the blank test, so a blank row with fewer than four
             // fields is still accepted.
-            if (sa.Length < 4) { return Set_PatErrMsg(row, 0); }
+            if (sa.Length < 4) { return Set_PatErrMsg(row, 0, (int)ProgErrSub_id.head); }
             double wk = 0.0;
             int wi1 = 0, wi2 = 0;
 
@@ -331,6 +331,122 @@ namespace VeltaRia
         //------------------------------------------------------------------------------
         #region top View Control
 
+        private const int LDC_ST_NON = 0;
+        private const int KEY_CR = 13;
+        private Label[] s_Top_ChSts_lbl;
+        private int[] s_Top_ChState = new int[] { -1, -1, -1, -1 };
+        private bool s_UnitOpen = false;
+        private Color s_BkColor_NON = LibSerial.MeasVal_cls.s_BkColor_NON;
+        private Color s_BkColor_OPN = Color.LightGreen;
+        private Color s_BkColor_EXE = LibSerial.MeasVal_cls.s_BkColor_EXE;
+        private Color s_BkColor_RMP = LibSerial.MeasVal_cls.s_BkColor_RMP;
+        private Color s_BkColor_ALM = LibSerial.MeasVal_cls.s_BkColor_ALM;
+        private bool s_BootInit = false;
+        private string s_Def_PatFd = "";
+        private string s_Def_DatFd = "";
+        private string s_DatForder = "";
+        private string s_TmpForder = "";
+
+        public MainForm()
+        {
+            InitializeComponent();
+
+            s_LdDat = new LdDat_cls[4];
+            s_Tcp_If = new Tcp_Com[4];
+            for (int uno = 0; uno < 4; uno++)
+            {
+                s_LdDat[uno] = new LdDat_cls(uno, 100000, 7);
+                s_Tcp_If[uno] = new Tcp_Com(s_LdDat[uno]);
+            }
+            s_MO_Moni_Col = new int[4];
+            s_MO_Info_Col = new int[4];
+            s_CS_Fcs_Trend = new int[] { 1, 1, 1, 1 };
+            s_Run_Msg = new string[] {
+                "", "", "", "", "", "", "", "", "", "", "", "", "",
+                /*13*/ "登録済みのプリセットを上書きします", "プリセットを削除します",
+                /*15*/ "プリセットファイルがありません", "パターンファイルの読込みに失敗しました",
+                /*17*/ "パターンファイル (*.csv)|*.csv|すべてのファイル (*.*)|*.*", "パターンファイルを選択してください", "パターンファイルの保存先を選択してください",
+                /*20*/ " : シーケンスを開始します\r\n\r\n　CSV保存 : ", " : シーケンスを停止します", " : シーケンス設定を初期化します",
+                /*23*/ "プリセットの読込みに失敗しました", "プリセットの保存に失敗しました",
+                /*25*/ "★ 機種名の異常 -> 接続失敗", "★ S/Nの異常 -> 接続失敗", "マスター制御の設定異常(単相/三相が異なる）",
+                /*28*/ "★ 負荷装置のエラー -> 接続失敗", "★ 並列接続の設定異常 -> 接続失敗",
+                /*30*/ "プリセットを読込みました（確認してください）", "★ 定格が不明な機種 -> 接続失敗", "★ PSWの機種確認失敗 -> 接続失敗",
+                /*33*/ "◆ OFF タイマー -> 終了", "★ 送信：失敗", "★ 受信：タイムアウト -> 接続失敗", "★ 受信：タイムアウト -> 切断",
+                /*37*/ "切断", "OFF タイマー 設定  ", "★ 接続できません", "",
+                /*41*/ "□ 入力 ", "● シーケンス開始", "◆ シーケンス終了  ", "",
+                /*45*/ "プログラムの読込みでエラーが発生しました", "\r\n\r\n[ パターン ", "\r\n\r\n実行できるステップがありません",
+                /*48*/ " 秒毎", "保存しない", "", "",
+                /*52*/ "データフォルダがありません", "積算電力Whのクリアを行いますか?", "", "",
+                /*56*/ "★ 受信データ異常 -> 切断", "パターンを編集画面に読込みます : ",
+                /*58*/ "一時フォルダに残っていたCSVファイルをデータフォルダへ移動しました", "パターンファイルがありません" };
+            s_CS_Conn_dat = new string[9, 4];
+            Create_StrArray2(ref s_CS_Conn_dat);
+            // システム配下のフォルダ（無ければ作成）
+            string wsy = Get_SystemFolder();
+            s_Def_PatFd = FolderMakeManage(wsy, "SetPat");
+            s_Def_DatFd = FolderMakeManage(wsy, "Data");
+            s_DatForder = s_Def_DatFd;
+            s_TmpForder = FolderMakeManage(wsy, "Temp");
+            FolderMakeManage(wsy, "System");
+            FolderMakeManage(wsy, "Preset");
+        }
+
+        private void MainForm_Load(object sender, EventArgs e)
+        {
+            s_BootInit = true;
+            Top_Boot_Init();
+            CP_Boot_Init();
+            MO_Boot_Init();
+            LG_Boot_Init();
+            SE_Boot_Init();
+            PE_Boot_Init();
+            CS_Boot_Init();
+
+            // 設定ファイル読込
+            s_FileWork_No = 0;
+            string wfn = Get_SystemFileName(0);
+            if (Check_File(wfn))
+            {
+                foreach (string wln in File.ReadAllLines(wfn, Encoding.UTF8)) { Read_StgFile(wln); }
+            }
+            CS_MastCode_Update();
+            LG_UpdateAll();
+            SE_UpdateAll();
+            PE_UpdateAll();
+            TempCsv_MoveFile();
+
+            SL_SysFldV_lbl.Text = Get_SystemFolder();
+            Set_LogMessage(1, "********* APP START *********  (Ver 1.01)");
+            s_SL_MassLog.Add(" ");
+            s_SL_ErrLog.Add(" ");
+            Set_LogCursolUnder(SL_MassLog_lst);
+            s_BootInit = false;
+
+            Bk_Task_Start();
+            timer1.Enabled = true;
+        }
+
+        private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            timer1.Enabled = false;
+            Bk_Task_CloseAll();
+            Csv_AllWriteData(true);
+            Save_StgFile();
+        }
+
+        private void OnTimer(object sender, EventArgs e)
+        {
+            Top_View_Update();
+            CP_View_Update();
+            UO_View_Update();
+            LG_View_Update();
+            Gr_Drow_WaveData();
+            SE_View_Update();
+            // 通信タスクからのログ
+            System.Collections.Generic.KeyValuePair<int, string> wlg;
+            while (s_LogQueue.TryDequeue(out wlg)) { Set_LogMessage(wlg.Key, wlg.Value); }
+        }
+
         private void Top_Boot_Init()
         {
             s_Top_ChSts_lbl = new Label[] { Top_ChSts_1_lbl, Top_ChSts_2_lbl, Top_ChSts_3_lbl, Top_ChSts_4_lbl };
@@ -407,7 +523,76 @@ namespace VeltaRia
         #endregion top View Control
 
         //------------------------------------------------------------------------------
+        #region CS Control
+
+        private string[] CS_ITEM_MAST = new string[] { "開放", "三相", "単相" };
+        private int[] s_CS_MastCode = new int[4];
+        private bool s_IF_LanMode = true;
+
+        private void CS_Boot_Init()
+        {
+            ((DataGridViewComboBoxColumn)CS_Connect_dgv.Columns[1]).Items.AddRange(CS_ITEM_MAST);
+            foreach (DataGridView wdg in new DataGridView[] { CS_Connect_dgv, CS_Func_dgv, CS_CsvDat_dgv, CS_CsvOpt_dgv })
+            {
+                Create_DefDgv(20, 4, 0, false, wdg);
+            }
+            for (int ch = 0; ch < 4; ch++)
+            {
+                CS_Connect_dgv[0, ch].Value = CS_CsvDat_dgv[0, ch].Value = "CH " + (ch + 1).ToString();
+            }
+            // 既定値（デバッグ初期化と同じ）
+            Manu_Init_CS();
+        }
+
+        private void CS_MastCode_Update()
+        {
+            for (int ch = 0; ch < 4; ch++)
+            {
+                s_CS_MastCode[ch] = Math.Max(0, Array.IndexOf(CS_ITEM_MAST, s_CS_Conn_dat[1, ch]));
+            }
+            MO_Moni_ViewColumn();
+        }
+
+        private void CS_Req_PsOpen(int uno)
+        {
+            if (s_IF_LanMode) { s_LdDat[uno].Request_LanOpen(s_CS_Conn_dat[2, uno], "4001"); }
+            else { s_LdDat[uno].Request_ComOpen(s_CS_Conn_dat[3, uno]); }
+        }
+
+        #endregion CS Control
+
+        //------------------------------------------------------------------------------
         #region CP View Control
+
+        private const int CP_M__VOLT = 1;
+        private const int CP_M__CURR = 2;
+        private const int CP_M__WATT = 3;
+        private const int CP_M___PF = 4;
+        private const int CP_M___HZ = 5;
+        private const int CP_M___CF = 6;
+        private const int CP_M___VA = 7;
+        private const int CP_M__VAr = 8;
+        private const int CP_M__kWh = 9;
+        private const int CP_M_TIME = 10;
+        private const int CP_M_STATE = 11;
+        private const int CP_S_RANG = 12;
+        private string[] CP_ITEM_MODE = new string[] { "CC", "LIN", "CR", "CP" };
+        private string[] CP_ITEM_HZ = new string[] { "値", "AUTO", "DC", "50", "60" };
+        private string[,] s_CP_Moni_dsp;
+        private string[] s_CP_RangVal = new string[4];
+        private bool[] s_CP_ClrEnb = new bool[4];
+        private int[] s_CP_M_StateCode = new int[4];
+        private int[] s_Cp_Phase = new int[4];
+        private int[] s_Cp_RdPhase = new int[] { -1, -1, -1, -1 };
+        private Panel[] s_CP_M_Val_pnl, s_CP_M_Ph_pnl;
+        private Label[] s_CP_M_Volt_lbl, s_CP_M_Curr_lbl, s_CP_M_Watt_lbl, s_CP_M_PF_lbl, s_CP_M_Hz_lbl, s_CP_M_CF_lbl;
+        private Label[] s_CP_M_VA_lbl, s_CP_M_Var_lbl, s_CP_M_kWh_lbl, s_CP_M_Etime_lbl, s_CP_M_State_lbl, s_CP_S_Mval_lbl;
+        private Button[] s_CP_M_Clr_bt, s_CP_S_Mval_bt, s_CP_S_InpOn_bt, s_CP_S_InpOff_bt, s_CP_S_Send_bt, s_CP_S_Toff_ON_bt, s_CP_S_Toff_OF_bt;
+        private RadioButton[,] s_CP_M_Ph_rd;
+        private ComboBox[] s_CP_S_Mode_cmb, s_CP_S_Hz_cmb;
+        private TextBox[] s_CP_S_Mval_txt, s_CP_S_CF_txt, s_CP_S_PF_txt;
+        private CheckBox[] s_CP_S_Ranp_chk, s_CP_S_Bw_chk;
+        private NumericUpDown[] s_CP_S_Ranp_nud, s_CP_S_Hz_nud, s_CP_S_CpRsp_nud, s_CP_S_Pon_nud, s_CP_S_Pof_nud, s_CP_S_Bw_nud, s_CP_S_Toff_nud;
 
         private void CP_Boot_Init()
         {

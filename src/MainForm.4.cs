@@ -3,9 +3,6 @@ using System.Windows.Forms;
 using System;
 
 using Inf = LibSerial.MeasVal_cls;
-using static Common.Utility_MTD;
-using static Common.Serial_MTD;
-using static Common.GifAnime_MTD;
 
 namespace VeltaRia
 {
@@ -140,6 +137,14 @@ namespace VeltaRia
         * 
         * ビューの更新、OnTimer内で直接アップデート
         **********************************************/
+
+        private const int LD_SQ_PHBW = 0x19;
+        private const int MO_MONI_XW_SINGLE = 90;
+        private const int MO_MONI_XW_THREE = 60;
+        private string[,] s_MO_Moni_dsp;
+        private string[,] s_MO_Info_dsp;
+        private int[] s_MO_Moni_Mode = new int[4];
+        private int[] s_MO_Info_StCode = new int[4];
 
         private void MO_Boot_Init()
         {
@@ -439,6 +444,29 @@ namespace VeltaRia
          * 
          * 画像の描画、OnTimer内で直接Gr_Update実施
         **********************************************/
+
+        private string[] LG_ITEM_ABC = new string[] { "なし", "電圧 [V]", "電流 [A]", "電力 [W]", "PF", "周波数 [Hz]", "C.F.", "皮相電力 [VA]", "無効電力 [var]", "積算電力量 [kWh]" };
+        private string[] LG_ITEM_CYCLE = new string[] { "なし", "SEQ Cyc", "PAT No", "PAT Cyc", "STEP No" };
+        private int s_LG_Ch_Sel = 0;
+        private int s_LG_Sel_ABC = 0;
+        private int[] s_LG_Wave_Index = new int[4];
+        private double[,] s_LG_InpLim_dat = new double[4, 4];
+        private int[] s_LG_Hscl_dat = new int[3];
+        private int s_LG_rd_Hscl = 0;
+        private int s_LG_rd_Unit = 0;
+        private bool s_LG_SkipUpdt = false;
+        private bool s_LG_SeqData = false;
+        private bool s_LG_MiniBt = false;
+        private int s_LG_MouseMove = 1;
+        private string s_LG_Disp_State = "";
+        private int s_LG_Disp_Code = 0;
+        private int s_LG_Disp_Trend = 0;
+        private int[] s_LG_LdCh_Code = new int[] { -1, -1, -1, -1 };
+        private DateTime s_Lg_ScaleDate = DateTime.Today;
+        private ComboBox[] s_LG_Wave_cmb;
+        private CheckBox[] s_LG_Th_chk;
+        private RadioButton[] s_LG_Vscl_ABC, s_LG_Vscl_rd, s_LG_Hscl_rd, s_LG_Hscl_Unit;
+        private TextBox[] s_LG_Vscl_txt;
 
         private void LG_Boot_Init()
         {

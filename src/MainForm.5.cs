@@ -4,7 +4,6 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
-using Microsoft.WindowsAPICodePack.Shell;
 using System.Management;
 
 
@@ -235,6 +234,28 @@ namespace VeltaRia{
         #endregion
         
         
+        private GrView_Cls[] s_Gr_Vport;
+        private Pen s_Gr_SelPen;
+        private Bitmap s_Gr_BoxBmp = null;
+        private Graphics s_Gr_BVcont = null;
+        private Image s_Gr_BkBmp = null;
+        private Brush[] s_Gr_Vw_Brush = new Brush[4];
+        private Color[] s_Gr_Vw_Color = new Color[4];
+        private string[] s_Gr_Ylbl_Str = new string[] { "No", "[V]", "[A]", "[W]", "PF", "[Hz]", "CF", "[VA]", "[var]", "[kWh]" };
+        private double[] s_Gr_Ymin = new double[4];
+        private double[] s_Gr_Ymax = new double[4];
+        private int s_Gr_DatCnt, s_Gr_DatCoff = 1, s_Gr_DatMem, s_Gr_DatSec, s_Gr_VwCnt, s_Gr_VwMem, s_Gr_VwSec, s_Gr_StPos, s_Gr_EnPos, s_Gr_ViewCnt;
+        private bool s_Gr_Update = true;
+        private bool s_Gr_Mouse = false;
+        private int s_Gr_MouCnt = 0;
+        private int s_Gr_MouEnb = 0;
+        private int s_Gr_MouVw, s_Gr_MouRngVw;
+        private int s_Gr_MouXs, s_Gr_MouYs;
+        private double s_Gr_MouRngXs, s_Gr_MouRngYs, s_Gr_MouRngXe, s_Gr_MouRngYe;
+        private double s_Gr_MouMovXs, s_Gr_MouMovXe, s_Gr_MouMovYs, s_Gr_MouMovYe;
+        private System.Windows.Forms.Cursor s_Gr_MouCurBk;
+        private int LG_Graph_Xw, LG_Graph_Yw;
+
         // 描画領域の設定（一回限りの初期化）
         void Gr_BootInit(){
             // 描画領域の作成

@@ -265,6 +265,21 @@ public partial class MainForm : Form {
   }
   // ==========================================================		ｼｰｹﾝｽ動作 選択
   // 2025/10/04 起動初期処理
+  private string[,] s_SE_Pat_Fpath = new string[4, 7];
+  private string[] s_SE_ExePat_dsp = new string[4];
+  private string[] s_SE_ExeStep_dsp = new string[4];
+  private bool[] s_SE_SeqContPnl = new bool[4];
+  private string s_CancelStr = "";
+  private bool s_SkipUpdt = false;
+  private Panel[] s_SE_SeqCont_pnl, s_SE_File_Sel_pnl;
+  private Button[] s_SE_Pre_Read_bt, s_SE_Pre_Write_bt, s_SE_Prog_Load_bt, s_SE_Prog_Clear_bt, s_SE_Exe_Start_bt, s_SE_Exe_Stop_bt;
+  private Label[] s_SE_Pre_No_lbl, s_SE_Exe_Pat_lbl, s_SE_Exe_Step_lbl;
+  private TextBox[] s_SE_Pre_Name_txt;
+  private NumericUpDown[] s_SE_Seq_Span_nud, s_SE_Seq_Cycle_nud;
+  private DataGridView[] s_SE_Pat_Tbl_dgv;
+  private GroupBox[] s_SE_Exe_Act_grp;
+  private CheckBox[] s_SE_Clr_kWh_chk;
+
   private void SE_Boot_Init() {
     // 表示部ｺﾝﾄﾛｰﾙ 参照追加
     SE_SetCntrol();
@@ -778,7 +793,7 @@ public partial class MainForm : Form {
           msg = msg + s_Run_Msg[46] + (row + 1).ToString() + " ]" + s_PE_LoadErr;
         }
         // Steps are added up after each file; a total of 0 means nothing could be run.
-        tot += ld.g_ProgStep.Count();
+        tot += ld.g_ProgStep[row].Count();
       }
     }
     if (tot == 0) {

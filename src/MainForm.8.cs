@@ -166,6 +166,15 @@ namespace VeltaRia
         /* Program 編集機能         */  //V1.7.5ﾌﾟﾛｸﾞﾗﾑ編集機能追加
         /****************************/
         //[Program Boot初期化]
+        private const int PE_STPDAT_MAX = 100;
+        private const int PE_STPDAT_ROW = 22;
+        private const int PE_CYCLE_MAX = 999;
+        private CheckBox[] s_PE_Jdg_chk;
+        private TextBox[] s_PE_Jdg_txt;
+        private List<string> s_PE_ProgCopy = new List<string>();
+        private List<int> s_PE_ProgRow = new List<int>();
+        private int s_PE_Stp_Row = 0;
+
         private void PE_Boot_Init()
         {
             //StepData DataGridView初期化
@@ -923,9 +932,54 @@ namespace VeltaRia
             }
         }
         //Waveグラフ表示
+        //パターンファイルのフォルダと名称を表示
+        private void PE_Set_PatPfname(string path)
+        {
+            int ptr = path.LastIndexOf('\\');
+            string name = path.Substring(ptr + 1);
+            PE_Folder_txt.Text = (0 < ptr) ? path.Substring(0, ptr) : "";
+            PE_Fname_txt.Text = name.EndsWith(".csv", StringComparison.OrdinalIgnoreCase) ? name.Substring(0, name.Length - 4) : name;
+        }
+        //[Program Edit]-[保存]
+        private void PE_Save_bt_Click(object sender, EventArgs e)
+        {
+            string path = Get_FolderEnd(PE_Folder_txt.Text) + "\\" + PE_Fname_txt.Text;
+            path = SaveDlg_FileName(path, s_Run_Msg[17], s_Run_Msg[19], s_Def_PatFd);
+            // An empty name means the dialog was cancelled, so nothing is written.
+            if (path.Length == 0) { return; }
+            if (Save_PatFile(path))
+            {
+                PE_Set_PatPfname(path);
+            }
+        }
         private void PE_WaveGraph_bt_Click(object sender, EventArgs e)
         {
             PE_WaveGraph_Update();
+        }
+        //Waveグラフ更新
+        private void PE_WaveGraph_Update()
+        {
+            PE_Clear_WaveGraph();
+            DataPointCollection pts = PE_Wave_chart.Series[0].Points;
+            double tim = 0.0;
+            pts.AddXY(tim, 0.0);
+            // Time is in the unit of PE_Set_Time_cmb; the END row holds no step. A ramp step
+            // runs from the previous level to its value over the step time, and an input-off
+            // step is drawn at zero.
+            for (int row = 0; row < (PE_StpDat_dgv.RowCount - 1); row++)
+            {
+                double val = (0 < GetDgv_Str(4, row, PE_StpDat_dgv).Length)
+                    ? Get_Str2Double(GetDgv_Str(2, row, PE_StpDat_dgv)) : 0.0;
+                if (GetDgv_Str(3, row, PE_StpDat_dgv).Length == 0)
+                {
+                    pts.AddXY(tim, val);
+                }
+                tim += Get_Str2Double(GetDgv_Str(1, row, PE_StpDat_dgv));
+                pts.AddXY(tim, val);
+            }
+            // The pattern runs PE_Set_Cycle_nud times, so the total test time counts every cycle.
+            tim *= (double)PE_Set_Cycle_nud.Value;
+            PE_TestTime_lbl.Text = Get_FloatStr2Short(tim.ToString("F1")) + " " + PE_Set_Time_cmb.Text;
         }
         //Waveグラフをクリア
         private void PE_Clear_WaveGraph()

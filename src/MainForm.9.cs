@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Management;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace VeltaRia {
@@ -13,12 +15,22 @@ namespace VeltaRia {
     private string[,] s_CS_Conn_dat;
     private const string COM_INP_ON = "LOAD ON";
     private const string COM_INP_OFF = "LOAD OFF";
+    // Queries: the open list is indexed by LdDat_cls.QRY_*, the measurement list follows
+    // Set_MeasData's b_MeasState 0..6, and the alarm query ends each cycle.
+    private static readonly string[] COM_QRY_OPEN = { "MODEL?", "SERIAL?", "PHASE?", "ERR?", "PARA?" };
+    private static readonly string[] COM_QRY_MEAS = { "VOLT:MEAS?", "CURR:MEAS?", "POW:MEAS?", "VAR:MEAS?", "PF:MEAS?", "FREQ:MEAS?", "CF:MEAS?" };
+    private const string COM_QRY_ALM = "ALM?";
 
     private int b_UnitNo = 0;
     private const int ST_CLOSE_OFF = 0x103;
     private const int ST_CLOSE_ERR = 0x104;
     private const int ST_OPEN_SRNO = 0x204;
     private const int ST_OPEN_FAIL = 0x213;
+    private const int ST_CLOSE_WAIT = 0x001;  // 切断中、接続要求待ち
+    private const int ST_OPEN_CONN = 0x210;   // TCP接続待ち
+    private const int ST_OPEN_QRY = 0x201;    // 0x201+2k:問合せk送信 0x202+2k:応答待ち
+    private const int ST_MEAS_WAIT = 0x005;   // ST_NOMAL_WAIT/ST_SEQ_ST内の測定値応答待ち
+    private const int ST_ALM_WAIT = 0x006;    // 同 アラーム応答待ち
     private const int LD_SQ_MODE = 0x15;    //SEQの前に付けた数字と共通にしてある
     private const int LD_SQ_VALU = 0x17;
     private const int LD_SC_VALU = 0x1F;
@@ -33,6 +45,12 @@ namespace VeltaRia {
     private int[] s_CS_Fcs_Trend;
     private DateTime b_BaseTime;
     private string[] s_Run_Msg;
+    private const int ST_OPEN_ST = 0x200;
+    private const int ST_NOMAL_WAIT = 0x300;
+    private const int ST_SEQ_ST = 0x400;
+    private const int ST_MASK_BIT = 0x0F00;
+    private DRAVEVIK_Rated_cls s_Dravevik_Rated = new DRAVEVIK_Rated_cls();
+    private System.Collections.Concurrent.ConcurrentQueue<KeyValuePair<int, string>> s_LogQueue = new System.Collections.Concurrent.ConcurrentQueue<KeyValuePair<int, string>>();
     /// <summary>
     /// Called once per polling tick for the current unit. The branches are exclusive, so a start
     /// request, a sequence start, a running tick and an idle OFF request each use their own tick.
@@ -134,7 +152,9 @@ namespace VeltaRia {
       }
       a_pdat.b_Seq_MeasWait = false;
       //メッセージチェック
-      if (0 < a_pdat.b_Csv_RemarksNo) {
+      // Only a running test ends on a remark. An alarm that stays latched while idle is only
+      // shown, so LOAD OFF and the OFF line are not repeated every tick until CLR.
+      if (0 < a_pdat.b_Csv_RemarksNo && a_pdat.g_MsLog_Enb) {
         end_cond = true;
         a_pdat.b_Off_Timer = 0;
         if (a_pdat.b_Mode_Seq) {
@@ -474,6 +494,13 @@ namespace VeltaRia {
         Bk_Set_LogMsgStr("7", b_UnitNo, s_Run_Msg[34]);
       }
     }
+    // 通信タスク側のログ：UIスレッド（OnTimer）で Set_LogMessage へ
+    void Bk_Set_LogMsgStr(string level, int uno, string msg) {
+      s_LogQueue.Enqueue(new KeyValuePair<int, string>(int.Parse(level), "CH " + (uno + 1).ToString() + " : " + msg));
+    }
+    void Bk_UnitWait_Start() {
+      s_LdDat[b_UnitNo].b_UnitWait.Restart();
+    }
     void Bk_Set_TimeOutErrMsg(int uno, int a_ste) {
       if (a_ste == ST_OPEN_SRNO) {
         Bk_Set_LogMsgStr("5", uno, s_Run_Msg[0x23]);
@@ -560,6 +587,272 @@ namespace VeltaRia {
         s_MO_Info_dat[row, i] = "";
       }
     }
+
+    //ここから通信タスク
+    private Thread s_Bk_Thread = null;
+    private volatile bool s_Bk_TaskEnd = false;
+    private DateTime[] s_Bk_NextMeas = new DateTime[4];
+    // Open queries in order, and the s_Run_Msg index logged when a reply is refused.
+    private int[] s_Bk_OpenQry = { LdDat_cls.QRY_NAME, LdDat_cls.QRY_SRNO, LdDat_cls.QRY_THREE, LdDat_cls.QRY_ERROR, LdDat_cls.QRY_PARA };
+    private int[] s_Bk_OpenErr = { 25, 26, 27, 28, 29 };
+    void Bk_Task_Start() {
+      s_Bk_TaskEnd = false;
+      s_Bk_Thread = new Thread(Bk_Task_Loop);
+      s_Bk_Thread.IsBackground = true;
+      s_Bk_Thread.Start();
+    }
+    /// <summary>
+    /// Asks every open unit to close, so LOAD OFF goes out, waits at most 2 s for them and then
+    /// stops the task.
+    /// </summary>
+    void Bk_Task_CloseAll() {
+      for (int uno = 0; uno < 4; uno++) {
+        s_LdDat[uno].Request_Close();
+      }
+      System.Diagnostics.Stopwatch wsw = System.Diagnostics.Stopwatch.StartNew();
+      while (wsw.ElapsedMilliseconds < 2000 && s_LdDat.Any(ld => ld.b_IF_Open)) {
+        Thread.Sleep(20);
+      }
+      s_Bk_TaskEnd = true;
+      if (s_Bk_Thread != null) {
+        s_Bk_Thread.Join(1000);
+      }
+    }
+    //高速ポーリング：約10msごとに全ユニットを一巡
+    void Bk_Task_Loop() {
+      while (!s_Bk_TaskEnd) {
+        for (b_UnitNo = 0; b_UnitNo < 4; b_UnitNo++) {
+          LdDat_cls ld = s_LdDat[b_UnitNo];
+          Tcp_Com tf = s_Tcp_If[b_UnitNo];
+          int ste = ld.b_ProcState;
+          Bk_Unit_Task(ref ste, ref ld, ref tf);
+          ld.b_ProcState = ste;
+        }
+        Thread.Sleep(10);
+      }
+    }
+    /// <summary>
+    /// One fast poll of unit b_UnitNo. Closed units wait for an open request, 0x2xx are the open
+    /// steps, the ST_NOMAL_WAIT group (and later ST_SEQ_ST) is connected, and the close states
+    /// end in ST_CLOSE_WAIT.
+    /// </summary>
+    void Bk_Unit_Task(ref int a_ste, ref LdDat_cls a_pdat, ref Tcp_Com a_if) {
+      int grp = a_ste & ST_MASK_BIT;
+      if (grp == ST_NOMAL_WAIT || grp == ST_SEQ_ST) {
+        Bk_ManuSet_ComSend(ref a_ste, ref a_pdat, ref a_if);
+        Bk_Meas_Cycle(ref a_ste, ref a_pdat, ref a_if, grp);
+        return;
+      }
+      switch (a_ste) {
+        case ST_OPEN_ST:
+          // 単相/三相はCSのマスター設定から（PHASE?の確認に必要）
+          a_pdat.g_ThreePhase = (s_CS_MastCode[b_UnitNo] == 1);
+          Bk_UnitWait_Start();
+          a_ste = ST_OPEN_CONN;
+          if (!a_if.If_Open()) {
+            Bk_Set_LogMsgStr("7", b_UnitNo, s_Run_Msg[39]);
+            a_ste = ST_OPEN_FAIL;
+          }
+          return;
+        case ST_OPEN_CONN: {
+            // 接続待ちは最大1秒
+            int chk = a_if.If_OpenChk();
+            if (0 < chk) {
+              a_ste = ST_OPEN_QRY;
+            }
+            else if (chk < 0 || 1000 < a_pdat.b_UnitWait.ElapsedMilliseconds) {
+              Bk_Set_TimeOutErrMsg(b_UnitNo, a_ste);
+              a_ste = ST_OPEN_FAIL;
+            }
+            return;
+          }
+        case ST_CLOSE_OFF:
+          //LOAD OFFが出てから切断
+          if (100 < a_pdat.b_UnitWait.ElapsedMilliseconds) {
+            Bk_Unit_Close(ref a_ste, ref a_pdat, ref a_if, true);
+          }
+          return;
+        case ST_CLOSE_ERR:
+          Bk_Unit_Close(ref a_ste, ref a_pdat, ref a_if, true);
+          return;
+        case ST_OPEN_FAIL:
+          Bk_Unit_Close(ref a_ste, ref a_pdat, ref a_if, false);
+          return;
+      }
+      if (grp == ST_OPEN_ST) {
+        Bk_Open_Query(ref a_ste, ref a_pdat, ref a_if);
+      }
+      else if (a_pdat.g_Req_Open) {
+        a_ste = ST_OPEN_ST;
+      }
+    }
+    /// <summary>
+    /// 0x201+2k sends open query k, 0x202+2k waits for its reply through Bk_OpenQuery_Wait. The
+    /// model reply sets the rated range. After the last query the unit is connected.
+    /// </summary>
+    void Bk_Open_Query(ref int a_ste, ref LdDat_cls a_pdat, ref Tcp_Com a_if) {
+      int k = (a_ste - ST_OPEN_QRY) / 2;
+      if (s_Bk_OpenQry.Length <= k) {
+        a_pdat.Set_OpenSuccess();
+        a_pdat.b_IF_Open = true;
+        Bk_SetUnit_Info(b_UnitNo, ref a_pdat);
+        Bk_Set_LogMsgStr("1", b_UnitNo, "○ " + a_pdat.g_ModelName + ", S/N " + a_pdat.g_SerialNo);
+        s_Bk_NextMeas[b_UnitNo] = DateTime.Now;
+        a_ste = ST_NOMAL_WAIT;
+        return;
+      }
+      int code = s_Bk_OpenQry[k];
+      if (0 == ((a_ste - ST_OPEN_QRY) & 1)) {
+        Bk_Query_Send(COM_QRY_OPEN[code]);
+        a_ste++;
+        return;
+      }
+      if (!Bk_OpenQuery_Wait(code, s_Bk_OpenErr[k], ref a_ste, ref a_pdat, ref a_if)) {
+        return;
+      }
+      if (code == LdDat_cls.QRY_NAME &&
+        !s_Dravevik_Rated.Set_RatedRange(a_pdat.g_ModelName, ref a_pdat.g_Lim_Min, ref a_pdat.g_Lim_Max, a_pdat.g_ConnPara)) {
+        Bk_Set_LogMsgStr("5", b_UnitNo, s_Run_Msg[31] + " : " + a_pdat.g_ModelName);
+        a_ste = ST_OPEN_FAIL;
+        return;
+      }
+      a_ste++;
+    }
+    /// <summary>
+    /// Connected unit. Between cycles the UI requests are serviced. Once a second the seven
+    /// measurement queries (b_MeasState 0..6) and the alarm query go out one after another, and
+    /// Bk_MeasUpdate ends the cycle back in the group state grp.
+    /// </summary>
+    void Bk_Meas_Cycle(ref int a_ste, ref LdDat_cls a_pdat, ref Tcp_Com a_if, int grp) {
+      if (a_ste == grp) {
+        Bk_Req_Service(ref a_ste, ref a_pdat);
+        if (a_ste != grp || DateTime.Now < s_Bk_NextMeas[b_UnitNo]) {
+          return;
+        }
+        //1秒周期、遅れたら今から数え直す
+        s_Bk_NextMeas[b_UnitNo] = s_Bk_NextMeas[b_UnitNo].AddSeconds(1);
+        if (s_Bk_NextMeas[b_UnitNo] < DateTime.Now) {
+          s_Bk_NextMeas[b_UnitNo] = DateTime.Now.AddSeconds(1);
+        }
+        a_pdat.b_MeasState = 0;
+        Bk_Query_Send(COM_QRY_MEAS[0]);
+        a_ste = grp + ST_MEAS_WAIT;
+        return;
+      }
+      if (!a_if.If_ReadScan()) {
+        Bk_Set_TimeOutErrMsg(b_UnitNo, a_ste);
+        a_ste = ST_CLOSE_ERR;
+        return;
+      }
+      if (!Bk_Chk_QueryStr(ref a_ste, ref a_if)) {
+        return;
+      }
+      string rcv = a_if.Get_IfReceiveStr();
+      if (a_ste == grp + ST_MEAS_WAIT) {
+        if (!a_pdat.Set_MeasData(rcv)) {
+          Bk_QueryDataError(ref a_ste, ref a_pdat);
+        }
+        else if (++a_pdat.b_MeasState < COM_QRY_MEAS.Length) {
+          Bk_Query_Send(COM_QRY_MEAS[a_pdat.b_MeasState]);
+        }
+        else {
+          Bk_Query_Send(COM_QRY_ALM);
+          a_ste = grp + ST_ALM_WAIT;
+        }
+        return;
+      }
+      if (!a_pdat.Set_Alm2MeasEnd(rcv)) {
+        Bk_QueryDataError(ref a_ste, ref a_pdat);
+        return;
+      }
+      b_BaseTime = DateTime.Now;
+      if (a_pdat.g_MsLog_Enb) {
+        a_pdat.g_Now_Etime++;
+      }
+      Bk_MeasUpdate(ref a_ste, ref a_pdat, ref a_if, grp);
+    }
+    /// <summary>
+    /// UI requests. A close sends LOAD OFF first. Start and condition changes wait until the
+    /// settings machine (b_InitState) is idle; a manual stop becomes an input OFF request that
+    /// Bk_MeasUpdate ends on the next tick.
+    /// </summary>
+    void Bk_Req_Service(ref int a_ste, ref LdDat_cls a_pdat) {
+      if (a_pdat.g_Req_Close) {
+        if (a_pdat.g_MsLog_Enb && a_pdat.b_Csv_RemarksNo == 0) {
+          a_pdat.b_Csv_RemarksNo = LdDat_cls.ALM_MSG_STOP;
+        }
+        Bk_Comm_SendText(COM_INP_OFF);
+        Bk_UnitWait_Start();
+        a_ste = ST_CLOSE_OFF;
+        return;
+      }
+      if (a_pdat.g_Req_ManuStop) {
+        a_pdat.g_Req_ManuStop = false;
+        a_pdat.g_Req_InpOff = true;
+      }
+      if (0 == a_pdat.b_InitState) {
+        if (a_pdat.g_Req_ManuStart) {
+          // The send cache is cleared so MODE, value, conditions and phase/BW all go out again.
+          a_pdat.g_Req_ManuStart = false;
+          a_pdat.g_Next_Valu = a_pdat.GetStr_SendPara(a_pdat.g_Next_Mode, a_pdat.g_Set__Valu);
+          a_pdat.SendCom_ClrData();
+          a_pdat.b_ExecEnb = true;
+          a_pdat.b_InitState = 1;
+        }
+        else if (a_pdat.g_Req_ManuCond) {
+          a_pdat.g_Req_ManuCond = false;
+          a_pdat.b_InitState = 11;
+        }
+      }
+      if (a_pdat.g_Req_ManuVal) {
+        // A ramp of 2 s or more sends nothing now; Bk_MeasUpdate steps it once a tick.
+        a_pdat.g_Req_ManuVal = false;
+        a_pdat.g_Next_Valu = a_pdat.GetStr_SendPara(a_pdat.g_Next_Mode, a_pdat.g_Set__Valu);
+        string cmd = a_pdat.Bk_ManuValue_ComSend();
+        if (0 < cmd.Length) {
+          Bk_Comm_SendText(cmd);
+        }
+        string msg = a_pdat.g_Next_Mode + " " + a_pdat.g_Set__Valu + a_pdat.b_Manu_ModeUnit;
+        if (a_pdat.b_Ramp_Enb) {
+          msg += " , ランプ " + a_pdat.g_Ramp_Sec.ToString() + "[s]";
+        }
+        Bk_Set_LogMsgStr("1", b_UnitNo, msg);
+      }
+      if (a_pdat.g_Req_OffTimer) {
+        //OFFタイマーは分単位、測定1回(1秒)ごとに減算
+        a_pdat.g_Req_OffTimer = false;
+        a_pdat.b_Off_Timer = a_pdat.g_Tst_OffTimer * 60;
+        Bk_Set_LogMsgStr("1", b_UnitNo, s_Run_Msg[38] + a_pdat.g_Tst_OffTimer.ToString() + " [分]");
+      }
+      if (a_pdat.g_Req_ClrkWh) {
+        a_pdat.g_Req_ClrkWh = false;
+        a_pdat.Clear_kWh();
+      }
+      // g_Req_SeqStart: the sequence start is serviced here (later issue).
+    }
+    void Bk_Query_Send(string qry) {
+      Bk_Comm_SendText(qry);
+      Bk_UnitWait_Start();
+    }
+    /// <summary>
+    /// Closes the link and clears the unit. A unit that was logging gets its last CSV row, with
+    /// remark Comm unless one is already set. msg logs "切断"; a failed open closes without it.
+    /// </summary>
+    void Bk_Unit_Close(ref int a_ste, ref LdDat_cls a_pdat, ref Tcp_Com a_if, bool msg) {
+      if (a_pdat.g_MsLog_Enb) {
+        a_pdat.Csv_ComErrAdd(100000);
+      }
+      a_if.If_Close();
+      a_pdat.Set_IdolValue();
+      a_pdat.g_Now_OnOff = false;
+      Bk_SetUnit_Clr(b_UnitNo);
+      Bk_Clr_MeasData(b_UnitNo, true);
+      if (msg) {
+        Bk_Set_LogMsgStr("1", b_UnitNo, s_Run_Msg[37]);
+      }
+      a_ste = ST_CLOSE_WAIT;
+    }
+    //ここまで通信タスク
 
     void Set_ActiveForm() {
       Activate();

@@ -8,6 +8,10 @@ namespace VeltaRia
 {
     public partial class MainForm
     {
+        private const string SOFTWARE_NAME = "VeltaRia";
+        private int s_FileWork_No = 0;
+        private string s_ReadStg_Ver = "";
+
         private void Read_StgFile(string str)
         {
             // Each line is "key<TAB>index<TAB>value"; field 1 picks an array slot or grid row and
