@@ -410,6 +410,8 @@ namespace VeltaRia
                 foreach (string wln in File.ReadAllLines(wfn, Encoding.UTF8)) { Read_StgFile(wln); }
             }
             CS_MastCode_Update();
+            // 読込み完了：以降の表示更新は通常どおり反映
+            s_BootInit = false;
             LG_UpdateAll();
             SE_UpdateAll();
             PE_UpdateAll();
@@ -420,7 +422,6 @@ namespace VeltaRia
             s_SL_MassLog.Add(" ");
             s_SL_ErrLog.Add(" ");
             Set_LogCursolUnder(SL_MassLog_lst);
-            s_BootInit = false;
 
             Bk_Task_Start();
             timer1.Enabled = true;

@@ -245,7 +245,7 @@ public class CommTaskTests
                     Assert.True(Wait(() => ld.g_Str_MsVolt[0] == "100.00", 3000));
                 });
             }
-            finally { socat.Kill(); socat.Dispose(); }
+            finally { socat.Kill(); socat.Dispose(); File.Delete(link); }
         }
     }
 
