@@ -432,7 +432,9 @@ namespace VeltaRia
             timer1.Enabled = false;
             Bk_Task_CloseAll();
             Csv_AllWriteData(true);
-            Save_StgFile();
+            // The system simulator's demo table (addresses, units in use) is not saved as settings.
+            LG_Set_Work2Mem(s_LG_Ch_Sel);
+            if (!s_DebManual) { Save_StgFile(); }
         }
 
         private void OnTimer(object sender, EventArgs e)
@@ -443,6 +445,9 @@ namespace VeltaRia
             LG_View_Update();
             Gr_Drow_WaveData();
             SE_View_Update();
+            CS_View_Update();
+            // CSVバッファ(500行)は毎回書き出し、上書きさせない
+            Csv_AllWriteData(true);
             // 通信タスクからのログ
             System.Collections.Generic.KeyValuePair<int, string> wlg;
             while (s_LogQueue.TryDequeue(out wlg)) { Set_LogMessage(wlg.Key, wlg.Value); }
@@ -554,8 +559,64 @@ namespace VeltaRia
             MO_Moni_ViewColumn();
         }
 
+        private void CS_View_Update()
+        {
+            // 接続設定の表示（形名・S/Nは接続・切断に追従）
+            for (int ch = 0; ch < 4; ch++)
+            {
+                for (int col = 1; col < 9; col++)
+                {
+                    if (GetDgv_Str(col, ch, CS_Connect_dgv) != s_CS_Conn_dat[col, ch]) { CS_Connect_dgv[col, ch].Value = s_CS_Conn_dat[col, ch]; }
+                }
+            }
+            (s_IF_LanMode ? CS_LanIf_rd : CS_UsbIf_rd).Checked = true;
+        }
+
+        private void CS_Dgv_CellValueChanged(object sender, DataGridViewCellEventArgs e)
+        {
+            DataGridView wdg = (DataGridView)sender;
+            if (e.RowIndex < 0) { return; }
+            DataGridViewCell wcl = wdg[e.ColumnIndex, e.RowIndex];
+            // Monoは文字列"True"のチェックを空欄で表示するためboolに置換（ToString()は同じ）
+            if ((wcl is DataGridViewCheckBoxCell) && (wcl.Value is string))
+            {
+                wcl.Value = (wcl.Value.ToString() == "True");
+                return;
+            }
+            string wst = GetDgv_Str(e.ColumnIndex, e.RowIndex, wdg);
+            if ((wdg == CS_Func_dgv) && (e.ColumnIndex == 5))
+            {
+                // トレンド間隔[秒]（除数なので1以上）
+                s_CS_Fcs_Trend[e.RowIndex] = Math.Max(1, Get_Str2Int(wst));
+            }
+            else if ((wdg == CS_Connect_dgv) && (1 <= e.ColumnIndex) && (e.ColumnIndex <= 4))
+            {
+                s_CS_Conn_dat[e.ColumnIndex, e.RowIndex] = wst;
+                if (e.ColumnIndex == 1) { CS_MastCode_Update(); }
+            }
+        }
+
+        private void CS_Dgv_CurrentCellDirtyStateChanged(object sender, EventArgs e)
+        {
+            // チェック・選択は即確定（テキストは編集終了で確定）
+            DataGridView wdg = (DataGridView)sender;
+            if (wdg.IsCurrentCellDirty && !(wdg.CurrentCell is DataGridViewTextBoxCell)) { wdg.CommitEdit(DataGridViewDataErrorContexts.Commit); }
+        }
+
+        private void CS_IfMode_rd_CheckedChanged(object sender, EventArgs e)
+        {
+            s_IF_LanMode = CS_LanIf_rd.Checked;
+        }
+
         private void CS_Req_PsOpen(int uno)
         {
+            LdDat_cls wld = s_LdDat[uno];
+            // 三相のCP補正・CSV項目は開く前にユニットへ（単相/三相はタスクがマスター設定から）
+            if (!wld.b_IF_Open)
+            {
+                wld.g_ThreeCpCoff = (s_CS_MastCode[uno] == 1) && CS_3P_CpCoff_chk.Checked;
+                wld.g_ThreeCsvItem = CS_3P_CsvItem_chk.Checked;
+            }
             if (s_IF_LanMode) { s_LdDat[uno].Request_LanOpen(s_CS_Conn_dat[2, uno], "4001"); }
             else { s_LdDat[uno].Request_ComOpen(s_CS_Conn_dat[3, uno]); }
         }

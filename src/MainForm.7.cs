@@ -564,7 +564,9 @@ public partial class MainForm : Form {
     // プリセット名を変更したら、他の書込み位置を消す
     s_SE_Pre_Name_txt[ch].Text              = name;
     SE_Clear_PresetName(ch, sel);
-    SE_EnablePriset(ch);
+    // The slot just written is now named (or unnamed after a failure), so the read and delete
+    // buttons follow it as well as this channel's write button.
+    SE_UpdatePreaet();
     return;
   }
 

@@ -286,6 +286,7 @@ namespace VeltaRia
             {
                 PE_Stp_Tbl2Work(0);
             }
+            PE_Enable_StpEdit();
         }
         //Testconditionsの設定値依存項目の状態更新
         private void PE_Enable_Conditions()

@@ -17,7 +17,7 @@ namespace VeltaRia {
     private const string COM_INP_OFF = "LOAD OFF";
     // Queries: the open list is indexed by LdDat_cls.QRY_*, the measurement list follows
     // Set_MeasData's b_MeasState 0..6, and the alarm query ends each cycle.
-    private static readonly string[] COM_QRY_OPEN = { "MODEL?", "SERIAL?", "PHASE?", "ERR?", "PARA?" };
+    private static readonly string[] COM_QRY_OPEN = { "MODEL?", "SERIAL?", "PHASE?", "ERR?", "PARA?", DEB_COM_IDN };
     private static readonly string[] COM_QRY_MEAS = { "VOLT:MEAS?", "CURR:MEAS?", "POW:MEAS?", "VAR:MEAS?", "PF:MEAS?", "FREQ:MEAS?", "CF:MEAS?" };
     private const string COM_QRY_ALM = "ALM?";
 
@@ -260,7 +260,13 @@ namespace VeltaRia {
         case 21: msg = a_pdat.GetCom_Mode(); break; //(LD_SQ_MODE)
         case 23: msg = a_pdat.GetCom_Set_Data(true); break; //(LD_SQ_VALU)
         case 25: msg = a_pdat.GetCom_Phase_Bw(); break;
-        case 27: a_pdat.b_InitState = 0x63; return;
+        // A sequence start runs once its settings are out; a mode change inside a run does not.
+        case 27:
+          if (!a_pdat.g_MsLog_Enb) {
+            a_pdat.b_Seq_Start = true;
+          }
+          a_pdat.b_InitState = 0x63;
+          return;
         case 31: msg = a_pdat.GetCom_Set_Data(false); break; //(LD_SC_VALU)
         case 33: msg = a_pdat.GetCom_Phase_Bw(); break; //(LD_SC_PHBW)
         case 35: a_pdat.b_InitState = 0x63; return;  //LD_SC__END
@@ -595,6 +601,8 @@ namespace VeltaRia {
     // Open queries in order, and the s_Run_Msg index logged when a reply is refused.
     private int[] s_Bk_OpenQry = { LdDat_cls.QRY_NAME, LdDat_cls.QRY_SRNO, LdDat_cls.QRY_THREE, LdDat_cls.QRY_ERROR, LdDat_cls.QRY_PARA };
     private int[] s_Bk_OpenErr = { 25, 26, 27, 28, 29 };
+    // PSW debug mode (d_Deb_PSWcnt): the supply is identified by its *IDN? reply alone.
+    private int[] s_Bk_PswQry = { LdDat_cls.QRY_PSW };
     void Bk_Task_Start() {
       s_Bk_TaskEnd = false;
       s_Bk_Thread = new Thread(Bk_Task_Loop);
@@ -637,6 +645,10 @@ namespace VeltaRia {
     /// end in ST_CLOSE_WAIT.
     /// </summary>
     void Bk_Unit_Task(ref int a_ste, ref LdDat_cls a_pdat, ref Tcp_Com a_if) {
+      // The system simulator (SL_Deb_Manu) sets the states itself; no unit is served or opened.
+      if (s_DebManual) {
+        return;
+      }
       int grp = a_ste & ST_MASK_BIT;
       if (grp == ST_NOMAL_WAIT || grp == ST_SEQ_ST) {
         Bk_ManuSet_ComSend(ref a_ste, ref a_pdat, ref a_if);
@@ -692,7 +704,8 @@ namespace VeltaRia {
     /// </summary>
     void Bk_Open_Query(ref int a_ste, ref LdDat_cls a_pdat, ref Tcp_Com a_if) {
       int k = (a_ste - ST_OPEN_QRY) / 2;
-      if (s_Bk_OpenQry.Length <= k) {
+      int[] qry = d_Deb_PSWcnt ? s_Bk_PswQry : s_Bk_OpenQry;
+      if (qry.Length <= k) {
         a_pdat.Set_OpenSuccess();
         a_pdat.b_IF_Open = true;
         Bk_SetUnit_Info(b_UnitNo, ref a_pdat);
@@ -701,7 +714,7 @@ namespace VeltaRia {
         a_ste = ST_NOMAL_WAIT;
         return;
       }
-      int code = s_Bk_OpenQry[k];
+      int code = qry[k];
       if (0 == ((a_ste - ST_OPEN_QRY) & 1)) {
         Bk_Query_Send(COM_QRY_OPEN[code]);
         a_ste++;
@@ -710,8 +723,9 @@ namespace VeltaRia {
       if (!Bk_OpenQuery_Wait(code, s_Bk_OpenErr[k], ref a_ste, ref a_pdat, ref a_if)) {
         return;
       }
-      if (code == LdDat_cls.QRY_NAME &&
-        !s_Dravevik_Rated.Set_RatedRange(a_pdat.g_ModelName, ref a_pdat.g_Lim_Min, ref a_pdat.g_Lim_Max, a_pdat.g_ConnPara)) {
+      // A PSW supply takes the range of the model the debug buttons simulate.
+      if ((code == LdDat_cls.QRY_NAME || code == LdDat_cls.QRY_PSW) &&
+        !s_Dravevik_Rated.Set_RatedRange((code == LdDat_cls.QRY_PSW) ? "DRAVEVIK182-351" : a_pdat.g_ModelName, ref a_pdat.g_Lim_Min, ref a_pdat.g_Lim_Max, a_pdat.g_ConnPara)) {
         Bk_Set_LogMsgStr("5", b_UnitNo, s_Run_Msg[31] + " : " + a_pdat.g_ModelName);
         a_ste = ST_OPEN_FAIL;
         return;
@@ -735,6 +749,12 @@ namespace VeltaRia {
           s_Bk_NextMeas[b_UnitNo] = DateTime.Now.AddSeconds(1);
         }
         a_pdat.b_MeasState = 0;
+        if (d_Deb_PSWcnt) {
+          // PSW: one current reading, Deb_Psw_MeasVal makes all the values from it
+          Bk_Query_Send(COM_QRY_MEAS[1]);
+          a_ste = grp + ST_ALM_WAIT;
+          return;
+        }
         Bk_Query_Send(COM_QRY_MEAS[0]);
         a_ste = grp + ST_MEAS_WAIT;
         return;
@@ -761,7 +781,7 @@ namespace VeltaRia {
         }
         return;
       }
-      if (!a_pdat.Set_Alm2MeasEnd(rcv)) {
+      if (!(d_Deb_PSWcnt ? a_pdat.Deb_Psw_MeasVal(rcv, d_Deb_PSWvolt) : a_pdat.Set_Alm2MeasEnd(rcv))) {
         Bk_QueryDataError(ref a_ste, ref a_pdat);
         return;
       }
@@ -828,7 +848,25 @@ namespace VeltaRia {
         a_pdat.g_Req_ClrkWh = false;
         a_pdat.Clear_kWh();
       }
-      // g_Req_SeqStart: the sequence start is serviced here (later issue).
+      // A sequence loads its first program and sends everything from LD_SQ_MODE; state 27 then sets
+      // b_Seq_Start. The unit stays in the ST_SEQ_ST group until the run ends (b_ExecEnb off).
+      if (a_ste == ST_SEQ_ST && !a_pdat.b_ExecEnb) {
+        a_ste = ST_NOMAL_WAIT;
+      }
+      else if (a_pdat.g_Req_SeqStart && 0 == a_pdat.b_InitState) {
+        a_pdat.g_Req_SeqStart = false;
+        // A stop confirmed after the last run had already ended must not end this one.
+        a_pdat.g_Req_SeqStop = false;
+        a_pdat.b_Seq_RunCyc = 1;
+        Bk_Seq_NextProg(ref a_pdat, 0);
+        if (a_pdat.g_Seq_ClrkWh) {
+          a_pdat.Clear_kWh();
+        }
+        a_pdat.SendCom_ClrData();
+        a_pdat.b_ExecEnb = true;
+        a_pdat.b_InitState = LD_SQ_MODE;
+        a_ste = ST_SEQ_ST;
+      }
     }
     void Bk_Query_Send(string qry) {
       Bk_Comm_SendText(qry);

@@ -2988,6 +2988,13 @@ namespace VeltaRia
             this.PE_Range_Paste_bt.Click += new EventHandler(this.PE_Range_Paste_bt_Click);
             this.PE_Range_Del_bt.Click += new EventHandler(this.PE_Range_Del_bt_Click);
             this.PE_WaveGraph_bt.Click += new EventHandler(this.PE_WaveGraph_bt_Click);
+            this.CS_LanIf_rd.CheckedChanged += new EventHandler(this.CS_IfMode_rd_CheckedChanged);
+            this.CS_UsbIf_rd.CheckedChanged += new EventHandler(this.CS_IfMode_rd_CheckedChanged);
+            foreach (DataGridView wdg in new DataGridView[] { this.CS_Connect_dgv, this.CS_Func_dgv, this.CS_CsvDat_dgv, this.CS_CsvOpt_dgv })
+            {
+                wdg.CellValueChanged += new DataGridViewCellEventHandler(this.CS_Dgv_CellValueChanged);
+                wdg.CurrentCellDirtyStateChanged += new EventHandler(this.CS_Dgv_CurrentCellDirtyStateChanged);
+            }
             this.SL_Deb_IF_chk.CheckedChanged += new EventHandler(this.SL_Deb_IF_chk_CheckedChanged);
             this.SL_Deb_PswIF_chk.Click += new EventHandler(this.SL_Deb_PswIF_chk_Click);
             this.SL_Deb_PswVolt_txt.Leave += new EventHandler(this.SL_Deb_PswVolt_txt_Leave);

@@ -16,7 +16,7 @@ public class CommTaskTests
 {
     const string Model = "DRAVEVIK182-351";
 
-    sealed class Sim : IDisposable
+    internal sealed class Sim : IDisposable
     {
         public readonly int Port;
         public readonly Process Proc;
@@ -42,27 +42,27 @@ public class CommTaskTests
         public void Dispose() { try { Proc.Kill(); } catch (InvalidOperationException) { } Proc.Dispose(); }
     }
 
-    static bool Wait(Func<bool> cond, int ms)
+    internal static bool Wait(Func<bool> cond, int ms)
     {
         var sw = Stopwatch.StartNew();
         while (!cond()) { if (sw.ElapsedMilliseconds > ms) { return false; } System.Threading.Thread.Sleep(20); }
         return true;
     }
 
-    static bool Logged(MainForm f, string s)
+    internal static bool Logged(MainForm f, string s)
     {
         return f.Get<ConcurrentQueue<KeyValuePair<int, string>>>("s_LogQueue").Any(kv => kv.Value.Contains(s));
     }
 
-    static LdDat_cls Unit(MainForm f, int uno) { return f.Get<LdDat_cls[]>("s_LdDat")[uno]; }
+    internal static LdDat_cls Unit(MainForm f, int uno) { return f.Get<LdDat_cls[]>("s_LdDat")[uno]; }
 
     // The form with its task, closed at the end so the task thread stops.
-    static void Run(Action<MainForm> body)
+    internal static void Run(Action<MainForm> body)
     {
         FormHarness.Run(f => { try { body(f); } finally { f.Call("Bk_Task_CloseAll"); } });
     }
 
-    static LdDat_cls Open(MainForm f, int uno, string addr, Sim sim)
+    internal static LdDat_cls Open(MainForm f, int uno, string addr, Sim sim)
     {
         LdDat_cls ld = Unit(f, uno);
         Assert.True(ld.Request_LanOpen(addr, sim.Port.ToString()));
@@ -70,12 +70,12 @@ public class CommTaskTests
         return ld;
     }
 
-    static void Click(MainForm f, string handler, string button)
+    internal static void Click(MainForm f, string handler, string button)
     {
         f.Call(handler, f.Controls.Find(button, true)[0], EventArgs.Empty);
     }
 
-    static void Text(MainForm f, string name, string text) { f.Controls.Find(name, true)[0].Text = text; }
+    internal static void Text(MainForm f, string name, string text) { f.Controls.Find(name, true)[0].Text = text; }
 
     // Manual start of CH 1 with value val, as the ON button does it.
     static LdDat_cls StartCh1(MainForm f, Sim sim, string val)
