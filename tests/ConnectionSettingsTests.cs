@@ -65,7 +65,7 @@ public class ConnectionSettingsTests
                     // check boxes show their state under Mono only as bool values
                     Assert.Equal(false, Ctl<DataGridView>(f, "CS_CsvDat_dgv")[6, 2].Value);
                     Assert.Equal(true, Ctl<DataGridView>(f, "CS_CsvDat_dgv")[7, 2].Value);
-                });
+                }, true);
             }
             finally { if (stg != null) { File.Delete(stg); } }
         }

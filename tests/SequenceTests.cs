@@ -15,36 +15,6 @@ using static CommTaskTests;
 // handlers against the stand-in load, and the CSV data files they leave.
 public class SequenceTests : IDisposable
 {
-    // Answers the program's message boxes with Yes (OK) from a watcher thread and keeps their texts.
-    sealed class Boxes : IDisposable
-    {
-        public readonly List<string> Texts = new List<string>();
-        volatile bool stop;
-
-        public Boxes()
-        {
-            new Thread(() =>
-            {
-                var seen = new HashSet<Form>();
-                while (!stop)
-                {
-                    Form[] open = new Form[0];
-                    try { open = Application.OpenForms.Cast<Form>().ToArray(); }
-                    catch (InvalidOperationException) { }  // the list changed while copied
-                    foreach (Form b in open.Where(o => o.GetType().Name == "MessageBoxForm" && seen.Add(o)))
-                    {
-                        var t = b.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                        lock (Texts) { Texts.Add((string)t.GetValue(b)); }
-                        b.BeginInvoke((Action)(() => b.DialogResult = DialogResult.Yes));
-                    }
-                    Thread.Sleep(50);
-                }
-            }) { IsBackground = true }.Start();
-        }
-        public string All() { lock (Texts) { return string.Join("\n", Texts); } }
-        public void Dispose() { stop = true; }
-    }
-
     const string CC = "CC,-1,1.4,1.00,0";
     const string NoJdg = "-1,-1,-1,-1,-1,-1";
 
@@ -92,7 +62,6 @@ public class SequenceTests : IDisposable
     static void RunOpen(Action<MainForm, LdDat_cls, Sim> body)
     {
         using (var sim = new Sim("127.0.0.1"))
-        using (new Boxes())
         {
             string tmp = null;
             Run(f =>
@@ -214,24 +183,18 @@ public class SequenceTests : IDisposable
             tmp = f.Get<string>("s_TmpForder");
         });
         File.WriteAllText(Path.Combine(tmp, "20990101_000000_CH01_HS_000.csv"), "0,1\r\n");
-        using (var boxes = new Boxes())
-        {
-            Run(f => { });
-            Assert.True(File.Exists(Path.Combine(data, "Err-20990101_000000_CH01_HS_000.csv")));
-            Assert.Empty(Csv(tmp));
-            Assert.Contains("一時フォルダに残っていたCSVファイルをデータフォルダへ移動しました\r\n\u3000Err-20990101_000000_CH01_HS_000.csv", boxes.All());
-        }
+        FormHarness.Run(f => { }, true);
+        Assert.True(File.Exists(Path.Combine(data, "Err-20990101_000000_CH01_HS_000.csv")));
+        Assert.Empty(Csv(tmp));
+        Assert.Contains("一時フォルダに残っていたCSVファイルをデータフォルダへ移動しました\r\n\u3000Err-20990101_000000_CH01_HS_000.csv", FormHarness.Shown.All());
     }
 
     // Presses Load with the files in CH 1's slots; the program must stay unloaded. Returns the
     // message shown.
     static string LoadError(params string[] files)
     {
-        using (var boxes = new Boxes())
-        {
-            Run(f => Assert.False(Load(f, files).g_ProgEnb));
-            return boxes.All();
-        }
+        Run(f => Assert.False(Load(f, files).g_ProgEnb));
+        return FormHarness.Shown.All();
     }
 
     // Slip: a pattern without steps must give the "no steps" message.

@@ -23,7 +23,7 @@ public class SettingsTests
         try
         {
             File.WriteAllLines(stg, lines, Encoding.UTF8);
-            FormHarness.Run(body);
+            FormHarness.Run(body, true);
         }
         finally { File.Delete(stg); }
     }
@@ -80,7 +80,7 @@ public class SettingsTests
                 Assert.Equal("10", "" + f.Get<DataGridView>("CS_Func_dgv")[5, 3].Value);
                 var csv = f.Get<DataGridView>("CS_CsvDat_dgv");
                 Assert.Equal(new[] { "False", "True" }, new[] { "" + csv[2, 0].Value, "" + csv[2, 1].Value });
-            });
+            }, true);
         }
         finally { if (stg != null) { File.Delete(stg); } }
     }
