@@ -224,28 +224,36 @@ public class CommTaskTests
         }
     }
 
-    // Needs socat and the test run started with LD_PRELOAD=<abs>/stubs/ptyshim/ptyshim.so
-    // (see stubs/ptyshim): COM91 in the current directory is a pty bridged to the stand-in.
+    // COMn in the current directory: a socat pty bridged to the stand-in's unit at addr. Needs socat
+    // and the test run started with LD_PRELOAD=<abs>/stubs/ptyshim/ptyshim.so (see README).
+    internal sealed class ComBridge : IDisposable
+    {
+        readonly string link;
+        readonly Process socat;
+
+        public ComBridge(int n, string addr, Sim sim)
+        {
+            link = Path.Combine(Directory.GetCurrentDirectory(), "COM" + n);
+            socat = Process.Start(new ProcessStartInfo("socat", "pty,link=" + link + ",raw,echo=0 tcp:" + addr + ":" + sim.Port) { UseShellExecute = false });
+            Assert.True(Wait(() => File.Exists(link), 3000), "socat did not make " + link);
+        }
+        public void Dispose() { socat.Kill(); socat.Dispose(); File.Delete(link); }
+    }
+
     [Fact]
     public void ComUnit_ConnectsThroughThePtyBridge()
     {
         using (var sim = new Sim("127.0.0.1"))
+        using (new ComBridge(91, "127.0.0.1", sim))
         {
-            string link = Path.Combine(Directory.GetCurrentDirectory(), "COM91");
-            var socat = Process.Start(new ProcessStartInfo("socat", "pty,link=" + link + ",raw,echo=0 tcp:127.0.0.1:" + sim.Port) { UseShellExecute = false });
-            try
+            Run(f =>
             {
-                Assert.True(Wait(() => File.Exists(link), 3000), "socat did not make " + link);
-                Run(f =>
-                {
-                    LdDat_cls ld = Unit(f, 0);
-                    Assert.True(ld.Request_ComOpen("91"));
-                    Assert.True(Wait(() => ld.b_IF_Open, 5000), "COM unit did not open (needs LD_PRELOAD=.../stubs/ptyshim/ptyshim.so)");
-                    Assert.Equal(Model, ld.g_ModelName);
-                    Assert.True(Wait(() => ld.g_Str_MsVolt[0] == "100.00", 3000));
-                });
-            }
-            finally { socat.Kill(); socat.Dispose(); File.Delete(link); }
+                LdDat_cls ld = Unit(f, 0);
+                Assert.True(ld.Request_ComOpen("91"));
+                Assert.True(Wait(() => ld.b_IF_Open, 5000), "COM unit did not open (needs LD_PRELOAD=.../stubs/ptyshim/ptyshim.so)");
+                Assert.Equal(Model, ld.g_ModelName);
+                Assert.True(Wait(() => ld.g_Str_MsVolt[0] == "100.00", 3000));
+            });
         }
     }
 

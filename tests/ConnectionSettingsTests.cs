@@ -117,22 +117,16 @@ public class ConnectionSettingsTests
     public void UsbInterface_OpensTheRowsComNumber()
     {
         using (Sim sim = new Sim("127.4.0.6"))
+        using (new ComBridge(92, "127.4.0.6", sim))
         {
-            string link = Path.Combine(Directory.GetCurrentDirectory(), "COM92");
-            Process socat = Process.Start(new ProcessStartInfo("socat", "pty,link=" + link + ",raw,echo=0 tcp:127.4.0.6:" + sim.Port) { UseShellExecute = false });
-            try
+            Run(f =>
             {
-                Assert.True(Wait(() => File.Exists(link), 3000), "socat did not make " + link);
-                Run(f =>
-                {
-                    Ctl<RadioButton>(f, "CS_UsbIf_rd").Checked = true;
-                    Row(f, 0, "開放", "127.4.0.6", "92", true);
-                    Connect(f);
-                    Assert.True(Wait(() => Unit(f, 0).b_IF_Open, 5000), "COM unit did not open");
-                    Assert.False(Unit(f, 0).b_IF_Lan);
-                });
-            }
-            finally { socat.Kill(); socat.Dispose(); File.Delete(link); }
+                Ctl<RadioButton>(f, "CS_UsbIf_rd").Checked = true;
+                Row(f, 0, "開放", "127.4.0.6", "92", true);
+                Connect(f);
+                Assert.True(Wait(() => Unit(f, 0).b_IF_Open, 5000), "COM unit did not open");
+                Assert.False(Unit(f, 0).b_IF_Lan);
+            });
         }
     }
 
