@@ -1922,7 +1922,6 @@ namespace VeltaRia
                     }
                 }
             }
-            g_CsvSave_Cnt++;
 
             // When the current file reaches max rows, a new header block is written to the buffer.
             // That block starts a new file name, and Csv_HeaderSet resets SaveNum to 0.

@@ -680,7 +680,7 @@ namespace VeltaRia
                     break;
             }
         }
-        //　ログメッセージ（1:通常, 5:終了, 7:エラー → エラー履歴と警告一覧にも）
+        //　ログメッセージ（1:通常, 5:終了・接続失敗 → 警告一覧にも, 7:エラー → エラー履歴と警告一覧にも）
         //
         private const int LOG_ERR_MAX = 500;
         private List<string> s_SL_MassLog = new List<string>();
@@ -696,6 +696,9 @@ namespace VeltaRia
                 s_SL_ErrLog.Add(wms);
                 SL_ErrLog_lst.Items.Add(wms);
                 Set_LogCursolUnder(SL_ErrLog_lst);
+            }
+            if (level >= 5)
+            {
                 Top_Warning_cmb.Items.Add(wms);
                 Top_Warning_cmb.Text = wms;
             }

@@ -606,6 +606,14 @@ namespace VeltaRia
         private void CS_IfMode_rd_CheckedChanged(object sender, EventArgs e)
         {
             s_IF_LanMode = CS_LanIf_rd.Checked;
+            if (!s_IF_LanMode)
+            {
+                // PCのCOMポート一覧
+                string[] ports = SerialPort.GetPortNames();
+                Array.Sort(ports);
+                CS_ComNo_lst.Items.Clear();
+                CS_ComNo_lst.Items.AddRange(ports);
+            }
         }
 
         private void CS_Req_PsOpen(int uno)

@@ -140,7 +140,7 @@ namespace VeltaRia
 
         private const int LD_SQ_PHBW = 0x19;
         private const int MO_MONI_XW_SINGLE = 90;
-        private const int MO_MONI_XW_THREE = 60;
+        private const int MO_MONI_XW_THREE = 70;
         private string[,] s_MO_Moni_dsp;
         private string[,] s_MO_Info_dsp;
         private int[] s_MO_Moni_Mode = new int[4];

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Windows.Forms;
 using VeltaRia;
@@ -108,6 +110,10 @@ public class ConnectionSettingsTests
                 Assert.True(Unit(f, 0).g_ThreePhase);
                 Assert.True(Wait(() => Logged(f, "CH 2 : マスター制御の設定異常(単相/三相が異なる）"), 3000));
                 Assert.False(Unit(f, 1).b_IF_Open);
+                // A connection failure (level 5) is a Top warning, not an entry in the error history.
+                f.Call("OnTimer", f, EventArgs.Empty);
+                Assert.Contains(Ctl<ComboBox>(f, "Top_Warning_cmb").Items.Cast<string>(), s => s.Contains("CH 2 : マスター制御の設定異常"));
+                Assert.DoesNotContain(f.Get<List<string>>("s_SL_ErrLog"), s => s.Contains("マスター制御"));
             });
         }
     }
@@ -128,6 +134,20 @@ public class ConnectionSettingsTests
                 Assert.False(Unit(f, 0).b_IF_Lan);
             });
         }
+    }
+
+    [Fact]
+    public void UsbInterface_ListsThisMachinesSerialPorts()
+    {
+        Run(f =>
+        {
+            string[] ports = SerialPort.GetPortNames();
+            Array.Sort(ports);
+            Ctl<RadioButton>(f, "CS_UsbIf_rd").Checked = true;
+            Assert.Equal(ports, Ctl<ListBox>(f, "CS_ComNo_lst").Items.Cast<string>());
+            Ctl<RadioButton>(f, "CS_LanIf_rd").Checked = true;
+            Assert.True(f.Get<bool>("s_IF_LanMode"));
+        });
     }
 
     [Fact]

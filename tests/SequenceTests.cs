@@ -40,11 +40,11 @@ public class SequenceTests : IDisposable
         return Unit(f, 0);
     }
 
-    // Start on CH 1 with a save interval of 1 s into data; the Yes/No box is answered by Boxes.
-    static void Start(MainForm f, string data, int cycles)
+    // Start on CH 1 with a save interval of span s into data; the Yes/No box is answered by Boxes.
+    static void Start(MainForm f, string data, int cycles, int span = 1)
     {
         f.Get<ComboBox>("SE_Data_Folder_cmb").Text = data;
-        f.Get<NumericUpDown[]>("s_SE_Seq_Span_nud")[0].Value = 1;
+        f.Get<NumericUpDown[]>("s_SE_Seq_Span_nud")[0].Value = span;
         f.Get<NumericUpDown[]>("s_SE_Seq_Cycle_nud")[0].Value = cycles;
         Click(f, "SE_Exe_Start_bt_Click", "SE_Exe_Start_1_bt");
     }
@@ -113,6 +113,24 @@ public class SequenceTests : IDisposable
             Assert.Equal(Enumerable.Range(0, rows.Length).Select(i => i.ToString()), rows.Select(r => r.Split(',')[0]));
             Assert.Contains("1,2,1,0.5,1,", rows.Select(r => r.Substring(r.IndexOf(',') + 1)));
             Assert.EndsWith(",2,2,1,0.5,1,End", rows.Last());
+        });
+    }
+
+    // Slip: interval 2 keeps one data row in two (0, 2, 4 s); the End row is always written.
+    [Fact]
+    public void Run_SaveInterval2_KeepsOneRowInTwo()
+    {
+        string dir = Fresh("span"), data = Fresh("span_data");
+        RunOpen((f, ld, sim) =>
+        {
+            f.Get<DataGridView>("CS_CsvOpt_dgv")[0, 0].Value = true;
+            Load(f, Pat(dir, "p", CC, NoJdg, "7,1,0,1"));
+            Start(f, data, 1, 2);
+            Assert.True(Pump(() => InLog(f, "CH 1 : ◆ シーケンス終了  End") && Csv(Path.Combine(data, "CH-01")).Length == 1, 14000));
+            string[] lines = File.ReadAllLines(Csv(Path.Combine(data, "CH-01"))[0], Encoding.GetEncoding(932));
+            string[] rows = lines.SkipWhile(l => !l.StartsWith("経過秒,")).Skip(1).ToArray();
+            Assert.EndsWith(",End", rows.Last());
+            Assert.Equal(new[] { "0", "2", "4", "6" }, rows.Take(rows.Length - 1).Take(4).Select(r => r.Split(',')[0]));
         });
     }
 
