@@ -625,8 +625,8 @@ namespace VeltaRia
                 wld.g_ThreeCpCoff = (s_CS_MastCode[uno] == 1) && CS_3P_CpCoff_chk.Checked;
                 wld.g_ThreeCsvItem = CS_3P_CsvItem_chk.Checked;
             }
-            if (s_IF_LanMode) { s_LdDat[uno].Request_LanOpen(s_CS_Conn_dat[2, uno], "4001"); }
-            else { s_LdDat[uno].Request_ComOpen(s_CS_Conn_dat[3, uno]); }
+            if (s_IF_LanMode) { wld.Request_LanOpen(s_CS_Conn_dat[2, uno], "4001"); }
+            else { wld.Request_ComOpen(s_CS_Conn_dat[3, uno]); }
         }
 
         #endregion CS Control
