@@ -288,8 +288,8 @@ namespace VeltaRia
                 s_Pos_Xp = xp;
                 // Y of the previous and current samples, moved onto the X boundary when a sample
                 // lies outside the X range.
-                s_Pos_Ys = CheckLR_Xside_Ypos(s_Dat_Xp, s_Dat_Yp);
-                s_Pos_Yp = CheckLR_Xside_Ypos(xd, yd);
+                s_Pos_Ys = CheckLR_Xside_Ypos(s_Dat_Xp, s_Dat_Yp, xd, yd);
+                s_Pos_Yp = CheckLR_Xside_Ypos(xd, yd, xd, yd);
             }
 
             //----- (xs,ys) <= (xp,yp), (xp,yp) <= (xd,yd) -----//
@@ -343,13 +343,13 @@ namespace VeltaRia
             return true;
         }
 
-        private int CheckLR_Xside_Ypos(double xd, double yd)
+        private int CheckLR_Xside_Ypos(double xs, double ys, double xd, double yd)
         {
-            // Samples left or right of the X range are replaced by the interpolated Y on that
-            // boundary.
-            if(xd < s_RangeXs) return GetPatLR_Ypos(xd, yd, s_RangeXs);
-            else if(s_RangeXe < xd) return GetPatLR_Ypos(xd, yd, s_RangeXe);
-            return Check_Y_Position(yd);
+            // A sample (xs, ys) left or right of the X range is replaced by the Y on that boundary
+            // of the segment from the previous sample to (xd, yd).
+            if(xs < s_RangeXs) return GetPatLR_Ypos(xd, yd, s_RangeXs);
+            else if(s_RangeXe < xs) return GetPatLR_Ypos(xd, yd, s_RangeXe);
+            return Check_Y_Position(ys);
         }
 
         private int GetPatLR_Ypos(double xd, double yd, double lim)

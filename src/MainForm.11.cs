@@ -237,10 +237,10 @@ namespace VeltaRia
         void Manu_SetCh_Wave1_CcCP(int ch)
         {
 
-            // Each call that receives SECOND moves the shared running time fwk forward by this
-            // amount, so consecutive rows are one minute apart; with 60 such calls the log spans
-            // 60 minutes after the start time.
-            const int SECOND = 60;
+            // Each call that receives SECOND adds that many one-second samples, so consecutive
+            // rows are one second apart, as the kWh column and the system log sample show; fwk
+            // carries the running kWh.
+            const int SECOND = 1;
             double fwk = 0.0;
 
             // Log 収集 step-1

@@ -210,10 +210,9 @@ namespace VeltaRia
                 }
                 else if (wpb == "^")				                // cp再送信時にファイル削除を行う
                 {
-                    // The name is cleared without saving, so any lines buffered for this file are
-                    // not written.
+                    // The name and the lines buffered for this file are cleared without saving.
                     CsvFile_Delete(c_pdat.g_Csv_FileName);           // temp forderから削除
-                    c_pdat.g_Csv_FileName = "";
+                    c_pdat.g_Csv_FileName = ""; wsd = "";
                 }
                 else if (c_pdat.g_Csv_FileName == "") { c_pdat.g_Csv_FileName = wpb; }	// csv file name
                 else                                  { wsd += (wpb + "\r\n"); }	    // csv file data

@@ -613,7 +613,7 @@ namespace VeltaRia
 
             // The auto-range button is enabled only when the selected view has a wave chosen
             // (index not 0) and there is logged data (g_MsLog_Max above 0).
-            bool flg = !(ld.g_LG_WaveCmb_No[s_LG_Sel_ABC + 1] == 0
+            bool flg = !(s_LG_Wave_Index[s_LG_Sel_ABC + 1] == 0
                || ld.g_MsLog_Max <= 0);
             if (s_LG_MiniBt != flg)
             {

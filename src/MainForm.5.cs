@@ -240,6 +240,7 @@ namespace VeltaRia{
         private Graphics s_Gr_BVcont = null;
         private Image s_Gr_BkBmp = null;
         private Brush[] s_Gr_Vw_Brush = new Brush[4];
+        private Brush s_Gr_SelBox_Brush = new SolidBrush(Color.FromArgb(128, Color.Green));
         private Color[] s_Gr_Vw_Color = new Color[4];
         private string[] s_Gr_Ylbl_Str = new string[] { "No", "[V]", "[A]", "[W]", "PF", "[Hz]", "CF", "[VA]", "[var]", "[kWh]" };
         private double[] s_Gr_Ymin = new double[4];

@@ -565,7 +565,7 @@ namespace VeltaRia {
                 LG_Set_Mem2VsclWork(s_LG_Ch_Sel, s_Gr_MouVw);   // Yスケールバインド対象切替
             }
 
-            if (s_Gr_BkBmp != null) { s_Gr_BkBmp = null; }
+            if (s_Gr_BkBmp != null) { s_Gr_BkBmp.Dispose(); s_Gr_BkBmp = null; }
             s_Gr_Mouse = true;                          // マウス操作開始
 
             s_Gr_MouCurBk = Cursor.Current;             // カーソル状態退避
@@ -652,7 +652,7 @@ namespace VeltaRia {
             double ye = e.Y;
 
             if (LG_Mouse_Move_rd.Checked != true) {      // マウス範囲指定のみ処理
-                if (s_Gr_BkBmp != null) { s_Gr_BkBmp = null; }
+                if (s_Gr_BkBmp != null) { s_Gr_BkBmp.Dispose(); s_Gr_BkBmp = null; }
                 LG_Mouse_RangSel(ref xs, ref ys, ref xe, ref ye);// 描画可能範囲調整
                 // ys and ye are passed swapped because screen Y grows downward, while data Y grows
                 // upward.

@@ -183,6 +183,7 @@ public partial class MainForm : Form {
       StringFormat stf  = new StringFormat();
       stf.FormatFlags   = StringFormatFlags.DirectionVertical;
       s_Gr_BVcont.DrawString(msg, moji, Graph_PenColor(cor), xs, ys, stf);
+      stf.Dispose();
       moji.Dispose();
       moji              = null;
       return;
@@ -252,8 +253,8 @@ public partial class MainForm : Form {
       case 17:  return(Brushes.DimGray);    // 暗い灰色
       case 18:  return(Brushes.DeepPink);       // 濃い桃色
       case 19:  return(Brushes.DarkKhaki);  // 暗いｶｰｷ色
-      // This brush is newly allocated on every call and is never disposed by the callers shown.
-      case 50:  return new SolidBrush(Color.FromArgb(128, Color.Green));
+      // The half-transparent selection box brush is made once and shared by every call.
+      case 50:  return (s_Gr_SelBox_Brush);
     }
     // Codes from 30 upward index the view brush table; codes that are out of range fall back to
     // black.

@@ -137,9 +137,9 @@ namespace VeltaRia
             if (rep.Length < 3) { return; }
             //末尾が \ で、長さが 3 超なら削除
             int n = rep.LastIndexOf("\\");
-            // A trailing backslash is removed only when it sits past index 4, so a drive root such
+            // A trailing backslash is removed only when it sits past index 2, so a drive root such
             // as "C:\" keeps it.
-            if (n == (rep.Length - 1) && 4 < n)
+            if (n == (rep.Length - 1) && 2 < n)
             {
                 rep = rep.Substring(0, n);
             }
@@ -828,7 +828,7 @@ namespace VeltaRia
             {
                 case "m":  //"変数表示", "[秒]"                          
                     double.TryParse(msg, out val);
-                    if (val < 1.0) { val = 1.0; }
+                    if (val < 0.1) { val = 0.1; }
                     if (999.9 < val) { val = 999.9; }
                     // Works in tenths of a second; the +0.1 absorbs floating error before
                     // truncation. Example: 125.3 becomes v=1253, m=2, sec=5.3, shown as "2:05.3".

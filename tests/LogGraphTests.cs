@@ -54,6 +54,19 @@ public class LogGraphTests
     }
 
     [Fact]
+    public void DiagonalLineFromASampleLeftOfTheXRangeStartsOnTheBoundary()
+    {
+        var g = new GrView_Cls();
+        g.Init_XyPos(0, 0, 100, 100);
+        g.Init_XyData(10, 0, 20, 10);
+        int xp = 0, yp = 0, pat = 0, xs = 0, ys = 0, yl = 0, yh = 0;
+        g.Set_StartDot(0, 0, ref xp, ref yp);
+        Assert.True(g.ChkLineLR_Diagonal(20, 10));
+        g.GetPatLR_Diagonal(ref pat, ref xs, ref xp, ref ys, ref yp, ref yl, ref yh);
+        Assert.Equal(new[] { 0, 50, 100, 100 }, new[] { xs, ys, xp, yp });
+    }
+
+    [Fact]
     public void EachChannelKeepsItsOwnWaveAndScaleWhenSwitching()
     {
         FormHarness.Run(f =>

@@ -65,6 +65,22 @@ public class PatternEditTests
     }
 
     [Fact]
+    public void MinuteTimeEditReadsAndWritesBackAStepTimeBelowOne()
+    {
+        FormHarness.Run(f =>
+        {
+            f.Get<ComboBox>("PE_Set_Time_cmb").SelectedIndex = 1;  // m
+            NewTable(f, "0.5,2,");
+            f.Get<CheckBox>("PE_Stp_EdTime_chk").Checked = true;
+            Select(f, 0);
+            Press(f, "PE_Edit_Read_bt");
+            Assert.Equal("0:00.5", f.Get<TextBox>("PE_Stp_Time_txt").Text);
+            Press(f, "PE_Edit_Over_bt");
+            Assert.Equal("1,0.5,2,,ON", Rows(f)[0]);
+        });
+    }
+
+    [Fact]
     public void RangeCopyPastesAboveTheSelectionInTableOrderAndRangeDeleteRemovesRows()
     {
         FormHarness.Run(f =>
