@@ -684,8 +684,12 @@ namespace VeltaRia
 
             ld.g_LG_Vscl_Rng[vw] = index;
 
+            // A box still blank or half-typed (its Leave check not yet run, as when the graph is
+            // pressed or the form is closed) keeps the stored text, which the Parse loops read.
+            double chkVal = 0.0;
             for (int i = 0; i < 4; i++)
-                ld.g_G_Vscl_txt[vw, i] = s_LG_Vscl_txt[i].Text;
+                if (double.TryParse(s_LG_Vscl_txt[i].Text, out chkVal))
+                    ld.g_G_Vscl_txt[vw, i] = s_LG_Vscl_txt[i].Text;
         }
 
         private void LG_Set_Mem2Work(int ch)

@@ -84,6 +84,17 @@ public class LogGraphTests
     }
 
     [Fact]
+    public void ScaleTextLeftBlankAtCloseKeepsTheStoredValueForTheNextStart()
+    {
+        FormHarness.Run(f =>
+        {
+            f.Get<TextBox>("LG_Vscl_Fix_Lo_txt").Text = "";
+            f.Call("MainForm_FormClosing", f, new FormClosingEventArgs(CloseReason.UserClosing, false));
+        });
+        FormHarness.Run(f => Assert.Equal("0", f.Get<TextBox>("LG_Vscl_Fix_Lo_txt").Text), true);
+    }
+
+    [Fact]
     public void ScaleTextsRevertOnBadInputAndTimeTextsAreNormalised()
     {
         FormHarness.Run(f =>
