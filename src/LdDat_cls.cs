@@ -840,8 +840,7 @@ namespace VeltaRia
             for (int ph = 0; ph < max; ph++)
             {
                 // 皮相電力
-                double va = g_Now_Volt[ph] * g_Now_Curr[ph];
-                g_Now___VA[ph] = va;
+                g_Now___VA[ph] = g_Now_Volt[ph] * g_Now_Curr[ph];
 
                 // 積算電力量計算
                 if ((g_MsLog_Enb) && (g_Now_OnOff))
