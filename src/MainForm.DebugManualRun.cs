@@ -548,7 +548,7 @@ namespace VeltaRia
             int col = s_MO_Info_Col[ch];
             // Remark 5 of the channel's CSV remarks is shown as the sequence state, so the monitor
             // shows that remark instead of the normal state text.
-            s_MO_Info_dat[col, 5] = s_LdDat[ch].g_Csv_RemarksMsg[5];
+            s_MO_Info_dat[col, 5] = s_LdDat[ch].g_Csv_RemarksMsg[LdDat_cls.ALM_MSG_COMM];
             
             s_MO_Info_dat[col, 6] = "1 / 1";     // シーケンスCyc数
             s_MO_Info_dat[col, 7] = "1";         // シーケンス位置
@@ -593,7 +593,7 @@ namespace VeltaRia
             {
                 LdDat_cls ldDat = s_LdDat[ch];
                 ldDat.b_IF_Open = false;
-                ldDat.b_ProcState = 0x001;
+                ldDat.b_ProcState = ST_CLOSE_WAIT;
             }
         }
 
@@ -658,7 +658,7 @@ namespace VeltaRia
             ldDat.Deb_Manu_Log_Add("61,2,2,3,2,111.04,0.136,15,0.99,49.9,1.53,15.1,1.3,0.000285,End");
             // The remarks number is set after the final row so it describes the ended run rather
             // than any of the sampled steps.
-            ldDat.b_Csv_RemarksNo = 9;
+            ldDat.b_Csv_RemarksNo = LdDat_cls.ALM_MSG_SEQ_END;
 
             //--メッセージログ、注記機能ストップ--
             ldDat.g_MsLog_Enb = false;
