@@ -400,7 +400,7 @@ namespace VeltaRia
             LdDat_cls ldDat = s_LdDat[ch];
 
             // The sampled rows below are recorded from this start time onward, one second apart.
-            ldDat.Deb_LogStart(2026, 7, 2, 16, 12, LD_SQ_VALU, 1);
+            ldDat.Deb_LogStart(2026, 7, 2, 16, 12, 23, 1);
 
             int CyNo = 1, PaNo = 1;
             double Vol = 200.51;
