@@ -599,7 +599,7 @@ namespace VeltaRia
             if (openDlg.ShowDialog() == DialogResult.OK)
             {
                 // Callers split the path on '\', so a '/' path (as Mono's dialog gives) is mapped to it.
-                return (openDlg.FileName.ToString().Replace('/', '\\'));
+                return (openDlg.FileName.Replace('/', '\\'));
             }
             else
             {
@@ -740,7 +740,7 @@ namespace VeltaRia
                     // Integer division by 10^9 gives decimal gigabytes, rounded down. Example:
                     // 15.8e9 bytes gives 15. Drives are matched by first letter only and
                     // case-sensitively; an unmatched letter returns 0.
-                    return ((long)(allDrives[i].TotalFreeSpace / 1000000000));      //バイト数(GB)で返す
+                    return (allDrives[i].TotalFreeSpace / 1000000000);      //バイト数(GB)で返す
                 }
 
             }
