@@ -413,9 +413,7 @@ namespace VeltaRia
             // <a.Dllﾌｧｲﾙ名> . Load( システムパス )　に使用する場合
             //      exe.実行系   Environment.CurrentDirectory = カレントフォルダ
             //      Dll.参照基準 LocationでAssemblyを取得し、ASSEMBLY_FILE_NAMEで exe名を取得
-            string selPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-
-            return selPath;
+            return System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
         }
         //
         //
