@@ -24,7 +24,7 @@ namespace VeltaRia
 
                 // The header line holds the software name, then two version fields.
                 // Load_PrisetFile takes the third tab field as the version.
-                wp.WriteLine("VeltaRia" + "\t" + "1.01" + "\t" + "101");
+                wp.WriteLine(SOFTWARE_NAME + "\t" + "1.01" + "\t" + "101");
 
                 // Single-value keys use 0 as the index field. This keeps every line in the form
                 // key, tab, index, tab, value that the readers split on.
@@ -389,7 +389,7 @@ namespace VeltaRia
                 //-------------------------------
                 // 本体バージョンID
                 //-------------------------------
-                wp.WriteLine("VeltaRia" + "\t" + "0" + "\t" + "101");
+                wp.WriteLine(SOFTWARE_NAME + "\t" + "0" + "\t" + "101");
 
                 // The preset name goes in the third field, which Read_PrisetFile requires to be
                 // non-empty.
@@ -426,7 +426,7 @@ namespace VeltaRia
                 //---------------------
                 // row1
                 //---------------------
-                wp.WriteLine("DRAVEVIK_EasyPat" + "," + "F1" + "," + PE_Set_Time_cmb.Text + "," + PE_Set_Cycle_nud.Value.ToString());
+                wp.WriteLine(PATTTERN_HEAD + "," + "F1" + "," + PE_Set_Time_cmb.Text + "," + PE_Set_Cycle_nud.Value.ToString());
                 //---------------------
                 // row2 - 4
                 //---------------------
