@@ -143,8 +143,8 @@ namespace VeltaRia
             double wk = 0.0;
             int wi1 = 0, wi2 = 0;
 
-            if (double.TryParse(sa[0], out wk) == false) { return Set_PatErrMsg(row, 1, 1); }
-            if (double.TryParse(sa[1], out val) == false) { return Set_PatErrMsg(row, 2, 1); }
+            if (double.TryParse(sa[0], out wk) == false) { return Set_PatErrMsg(row, (int)ProgErrStep_id.time, 1); }
+            if (double.TryParse(sa[1], out val) == false) { return Set_PatErrMsg(row, (int)ProgErrStep_id.val, 1); }
             if (int.TryParse(sa[2], out wi1) == false) { return Set_PatErrMsg(row, 3, 1); }
             if (int.TryParse(sa[3], out wi2) == false) { return Set_PatErrMsg(row, 4, 1); }
 
