@@ -610,13 +610,13 @@ namespace VeltaRia
         }
         private bool Read_PatRow1(string str)
         {
-            string mode = "";
+            string tim = "";
             int cyc = 0;
 
-            bool fall = Chk_PatRow1(str, ref mode, ref cyc);
+            bool fall = Chk_PatRow1(str, ref tim, ref cyc);
             if (fall)
             {
-                PE_Set_Time_cmb.Text = mode;
+                PE_Set_Time_cmb.Text = tim;
                 PE_Set_Cycle_nud.Value = cyc;
             }
             return fall;
