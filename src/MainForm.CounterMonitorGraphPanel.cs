@@ -316,8 +316,7 @@ namespace VeltaRia
                         // The arrays are indexed [column, row], the same order as the DataGridView
                         // indexer, so the outer loop over dimension 0 walks columns. Column 0
                         // holds the fixed headers and is skipped.
-                        var v = MO_Moni_dgv[r, c];
-                        v.Value = s_MO_Moni_dsp[r, c] = s_MO_Moni_dat[r, c];
+                        MO_Moni_dgv[r, c].Value = s_MO_Moni_dsp[r, c] = s_MO_Moni_dat[r, c];
                     } // End If
 
                 } // Next index
@@ -330,8 +329,7 @@ namespace VeltaRia
                 {
                     if (s_MO_Info_dsp[r, c] != s_MO_Info_dat[r, c])
                     {
-                        var v = MO_Info_dgv[r, c];
-                        v.Value = s_MO_Info_dsp[r, c] = s_MO_Info_dat[r, c];
+                        MO_Info_dgv[r, c].Value = s_MO_Info_dsp[r, c] = s_MO_Info_dat[r, c];
                     } // End If
 
                 } // Next index
@@ -560,8 +558,7 @@ namespace VeltaRia
             s_Gr_Vw_Color[vw] = cor;
             // Only R, G and B are passed to FromArgb, so the brush is always fully opaque even if
             // the Color given has an alpha below 255.
-            byte A = cor.R, B = cor.G, C = cor.B;
-            s_Gr_Vw_Brush[vw] = new SolidBrush(Color.FromArgb(A, B, C));
+            s_Gr_Vw_Brush[vw] = new SolidBrush(Color.FromArgb(cor.R, cor.G, cor.B));
         }
 
         private void LG_UpdateAll()
@@ -706,10 +703,9 @@ namespace VeltaRia
             for (int i = 0; i < 3; i++)
                 s_LG_Th_chk[i].Checked = ld.g_LG_Th_chk[i];
 
-            int sel_ABC = ld.g_LG_Vscl_ABC;
             // The stored indexes are used directly as array positions, so they must stay in 0 to
             // 2.
-            s_LG_Vscl_ABC[sel_ABC].Checked = true;
+            s_LG_Vscl_ABC[ld.g_LG_Vscl_ABC].Checked = true;
 
             // 縦軸の入力制限の最大最小値をセット
             for (int vw = 1; vw <= 3; vw++)
