@@ -303,7 +303,7 @@ public partial class MainForm : Form {
     }
 
     // プリセット名 リスト作成
-    for (int pre = 0; pre < LD_END_STP; pre++) {
+    for (int pre = 0; pre < 99; pre++) {
       // Each list entry is "NN | name"; an unused slot is exactly 5 characters long, and that
       // length is what later tests use to tell an empty slot from a named one.
       SE_Pre_Name_lst.Items.Add(SE_Get_Priset_Str(pre, ""));
@@ -518,7 +518,7 @@ public partial class MainForm : Form {
       SE_Clr_PrisetNo(ch);
       s_SE_Pre_Name_txt[ch].Text = "";
       SE_Seq_InitData(ch);
-      Disp_Message(0, s_Run_Msg[LD_SQ_VALU] + "\r\n\r\n" + s_ReadErr_Msg);
+      Disp_Message(0, s_Run_Msg[23] + "\r\n\r\n" + s_ReadErr_Msg);
     }
     else {
       // 読込成功
@@ -606,7 +606,7 @@ public partial class MainForm : Form {
   }
   private void SE_Seq_Init_bt_Click(object sender, EventArgs e) {
     int ch                    = Get_FuncName2ChNo(((Button)sender).Name, 2);
-    if (!YesNo_ChkMessageBox("CH " + (ch + 1).ToString() + s_Run_Msg[PE_STPDAT_ROW])) {
+    if (!YesNo_ChkMessageBox("CH " + (ch + 1).ToString() + s_Run_Msg[22])) {
       return;
     }
     s_SE_Pre_Name_txt[ch].Text= "";

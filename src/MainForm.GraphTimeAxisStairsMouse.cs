@@ -271,11 +271,11 @@ namespace VeltaRia {
             string s = (max - min).ToString("E2");
             int div2 = int.Parse(s.Substring(0, 1)) * 10 + int.Parse(s.Substring(2, 1));
             int div3 = 10;
-            if (div2 == LD_SQ_PHBW) { return false; }
+            if (div2 == 25) { return false; }
             if (div2 > 11) {
-                // Steps of 2, 5 or 10 are tried, chosen against PE_STPDAT_ROW and 55, and are used
+                // Steps of 2, 5 or 10 are tried, chosen against 22 and 55, and are used
                 // only if they divide div2 exactly.
-                int step = div2 > PE_STPDAT_ROW ? (div2 > 55 ? 10 : 5) : 2;
+                int step = div2 > 22 ? (div2 > 55 ? 10 : 5) : 2;
                 if (div2 % step == 0) { div3 = div2 / step; }
             } else if (div2 == 11) { div3 = 11; }
             div = div3;
@@ -384,15 +384,15 @@ namespace VeltaRia {
                 // box is on.
                 if (s.g_ThreePhase != true || s.g_LG_Th_chk[0] == true) {
                     switch (s_LG_Wave_Index[vw]) {      // 単相グラフ
-                    case 1: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog_Volt, pen, LD_SC_VALU); break;// 電圧
-                    case 2: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog_Curr, pen, LD_SC_VALU); break;// 電流
-                    case 3: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog_Watt, pen, LD_SC_VALU); break;// 有効電力
-                    case 4: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog___PF, pen, LD_SC_VALU); break;// 力率
-                    case 5: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog_Freq, pen, LD_SC_VALU); break;// 周波数
-                    case 6: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog___CF, pen, LD_SC_VALU); break;// 波高率
-                    case 7: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog___VA, pen, LD_SC_VALU); break;// 皮相電力
-                    case 8: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog__Var, pen, LD_SC_VALU); break;// 無効電力
-                    case 9: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog__kWh, pen, LD_SC_VALU); break;// 電力量
+                    case 1: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog_Volt, pen, 31); break;// 電圧
+                    case 2: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog_Curr, pen, 31); break;// 電流
+                    case 3: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog_Watt, pen, 31); break;// 有効電力
+                    case 4: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog___PF, pen, 31); break;// 力率
+                    case 5: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog_Freq, pen, 31); break;// 周波数
+                    case 6: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog___CF, pen, 31); break;// 波高率
+                    case 7: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog___VA, pen, 31); break;// 皮相電力
+                    case 8: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog__Var, pen, 31); break;// 無効電力
+                    case 9: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog__kWh, pen, 31); break;// 電力量
                     default: break;
                     }
                 }
@@ -413,15 +413,15 @@ namespace VeltaRia {
                     }
                     if (s.g_LG_Th_chk[2] == true) {                  // ３相
                         switch (s_LG_Wave_Index[vw]) {  // ３相グラフ
-                        case 1: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3_Volt, pen, LD_SC_PHBW); break;// 電圧
-                        case 2: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3_Curr, pen, LD_SC_PHBW); break;// 電流
-                        case 3: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3_Watt, pen, LD_SC_PHBW); break;// 有効電力
-                        case 4: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3___PF, pen, LD_SC_PHBW); break;// 力率
-                        case 5: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3_Freq, pen, LD_SC_PHBW); break;// 周波数
-                        case 6: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3___CF, pen, LD_SC_PHBW); break;// 波高率
-                        case 7: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3___VA, pen, LD_SC_PHBW); break;// 皮相電力
-                        case 8: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3__Var, pen, LD_SC_PHBW); break;// 無効電力
-                        case 9: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3__kWh, pen, LD_SC_PHBW); break;// 電力量
+                        case 1: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3_Volt, pen, 33); break;// 電圧
+                        case 2: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3_Curr, pen, 33); break;// 電流
+                        case 3: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3_Watt, pen, 33); break;// 有効電力
+                        case 4: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3___PF, pen, 33); break;// 力率
+                        case 5: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3_Freq, pen, 33); break;// 周波数
+                        case 6: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3___CF, pen, 33); break;// 波高率
+                        case 7: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3___VA, pen, 33); break;// 皮相電力
+                        case 8: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3__Var, pen, 33); break;// 無効電力
+                        case 9: Gr_Stairs_LineDraw(ref s_Gr_Vport[vw], ref s.g_MsLog3__kWh, pen, 33); break;// 電力量
                         default: break;
                         }
                     }
