@@ -512,8 +512,7 @@ public partial class MainForm : Form {
     // forces a reload.
     s_LdDat[ch].Clear_SeqProg();
     s_LdDat[ch].g_ProgEnb = false;
-    bool ret              = Load_PrisetFile(sel, ch);
-    if (!ret) {
+    if (!Load_PrisetFile(sel, ch)) {
       // 読込エラー
       SE_Clr_PrisetNo(ch);
       s_SE_Pre_Name_txt[ch].Text = "";
@@ -644,8 +643,7 @@ public partial class MainForm : Form {
       // The displayed name is the file name after the last backslash with 4 characters removed,
       // taken to be the extension; a path with no backslash, or with one only at index 0, shows
       // blank.
-      string str              = val.Substring(stp + 1, val.Length - stp - 5);
-      s_SE_Pat_Tbl_dgv[ch][1, no].Value = str;
+      s_SE_Pat_Tbl_dgv[ch][1, no].Value = val.Substring(stp + 1, val.Length - stp - 5);
     }
     else {
       s_SE_Pat_Tbl_dgv[ch][1, no].Value = "";
@@ -660,10 +658,8 @@ public partial class MainForm : Form {
     int col             = e.ColumnIndex;
     int row             = e.RowIndex;
 
-    DataGridViewColumn cell = dgv.Columns[col];
-
     // Only the button column, when it is not read-only, opens the file dialog.
-    if (cell is DataGridViewButtonColumn && !dgv[col, row].ReadOnly) {
+    if (dgv.Columns[col] is DataGridViewButtonColumn && !dgv[col, row].ReadOnly) {
       // ﾊﾟﾀｰﾝﾌｧｲﾙ選択
       string init = s_SE_Pat_Fpath[ch, row];
       // Paths shorter than 3 characters are treated as unset, and the dialog then starts in the

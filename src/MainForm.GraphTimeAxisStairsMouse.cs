@@ -97,7 +97,7 @@ namespace VeltaRia {
             if (datw > 19.6) {
                 // Splits the "E1" text of datw, e.g. 2.3E+003 gives cnt0=2, cnt1=3, cnt2=3;
                 // int.Parse accepts the signed "+003" exponent.
-                string s = datw.ToString("E1").ToString();
+                string s = datw.ToString("E1");
                 int cnt0 = int.Parse(s.Substring(0, 1));
                 int cnt1 = int.Parse(s.Substring(2, 1));
                 int cnt2 = int.Parse(s.Substring(4));
