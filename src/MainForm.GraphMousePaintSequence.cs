@@ -113,8 +113,8 @@ public partial class MainForm : Form {
           int tmp      = (ep - sp + 30) / 60;
           tmp          = tmp < 1 ? 1 : tmp;
           // tmp counts minutes here, so the text reads as hours:minutes.
-          int tmp_sec  = tmp % 60;
-          LG_Hscl_Sel_txt.Text = ((tmp / 60).ToString()) + ":" + tmp_sec.ToString("D02");
+          int tmp_min  = tmp % 60;
+          LG_Hscl_Sel_txt.Text = ((tmp / 60).ToString()) + ":" + tmp_min.ToString("D02");
 
           tmp         *= 60;
           s_LG_Hscl_dat[2] = tmp;
