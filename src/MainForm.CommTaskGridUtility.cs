@@ -959,7 +959,7 @@ namespace VeltaRia {
 
     void AddDgv_CmbList(int col, string msg, DataGridView dgv) {
       DataGridViewComboBoxColumn cmbCol = (DataGridViewComboBoxColumn)(dgv.Columns[col]);
-      ((DataGridViewComboBoxColumn)cmbCol).Items.Add(msg);
+      cmbCol.Items.Add(msg);
     }
     /// <summary>
     /// item must hold at least one entry, because item[0] becomes the initial value.

@@ -850,10 +850,10 @@ namespace VeltaRia
                     if (99999 < ih) { ih = 99999; }
                     // Seconds are split into h:mm:ss. Example: 3725 gives hh=1, mm=2, ss=5, shown
                     // as "1:02:05"; input is first clamped to 1..99999.
-                    int hh = (int)(ih / 3600);
+                    int hh = ih / 3600;
                     ih = ih - (hh * 3600);
-                    int mm = (int)(ih / 60);
-                    int ss = (int)(ih % 60);
+                    int mm = ih / 60;
+                    int ss = ih % 60;
                     return hh.ToString() + ":" + mm.ToString("D02") + ":" + ss.ToString("D02");
             }
             // Drops a trailing ".0" so whole values display without a decimal, e.g. "999.0"
