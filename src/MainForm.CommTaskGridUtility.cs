@@ -236,7 +236,7 @@ namespace VeltaRia {
           if (!a_pdat.g_MsLog_Enb) {
             a_pdat.g_Req_InpOn = true;
           }
-          a_pdat.b_InitState = 0x63;
+          a_pdat.b_InitState = LD_END_STP;
           return;
         // The changed values are collected in b_Manu_ChgCom, so state 15 can log them as a single
         // line.
@@ -254,23 +254,23 @@ namespace VeltaRia {
                 .Replace("FREQ", "周波数").Replace(":ANG", "位相");
               Bk_Set_LogMsgStr("1", b_UnitNo, msg);
             }
-            a_pdat.b_InitState = 0x63;
+            a_pdat.b_InitState = LD_END_STP;
             return;
           }
-        case 21: msg = a_pdat.GetCom_Mode(); break; //(LD_SQ_MODE)
-        case 23: msg = a_pdat.GetCom_Set_Data(true); break; //(LD_SQ_VALU)
+        case LD_SQ_MODE: msg = a_pdat.GetCom_Mode(); break; //(LD_SQ_MODE)
+        case LD_SQ_VALU: msg = a_pdat.GetCom_Set_Data(true); break; //(LD_SQ_VALU)
         case 25: msg = a_pdat.GetCom_Phase_Bw(); break;
         // A sequence start runs once its settings are out; a mode change inside a run does not.
         case 27:
           if (!a_pdat.g_MsLog_Enb) {
             a_pdat.b_Seq_Start = true;
           }
-          a_pdat.b_InitState = 0x63;
+          a_pdat.b_InitState = LD_END_STP;
           return;
-        case 31: msg = a_pdat.GetCom_Set_Data(false); break; //(LD_SC_VALU)
-        case 33: msg = a_pdat.GetCom_Phase_Bw(); break; //(LD_SC_PHBW)
-        case 35: a_pdat.b_InitState = 0x63; return;  //LD_SC__END
-        case 0x63:
+        case LD_SC_VALU: msg = a_pdat.GetCom_Set_Data(false); break; //(LD_SC_VALU)
+        case LD_SC_PHBW: msg = a_pdat.GetCom_Phase_Bw(); break; //(LD_SC_PHBW)
+        case LD_SC__END: a_pdat.b_InitState = LD_END_STP; return;  //LD_SC__END
+        case LD_END_STP:
           a_pdat.b_InitState = 0;
           a_pdat.SendWaitT_Stop();
           return;
