@@ -125,7 +125,7 @@ namespace VeltaRia {
               // A remark number that is already set is kept. Remark 7 is only the default for an
               // OFF-timer end.
               if (a_pdat.b_Csv_RemarksNo == 0) {
-                a_pdat.b_Csv_RemarksNo = 7;
+                a_pdat.b_Csv_RemarksNo = LdDat_cls.ALM_MSG_TOFF_END;
               }
               //終了時に波形データをまとめて送信させる
               s_Chk_EndCnt = 2;
@@ -138,7 +138,7 @@ namespace VeltaRia {
         }
         //終了判定 Jdg_Etime
         if (end_cond && a_pdat.b_Csv_RemarksNo == 0) {
-          a_pdat.b_Csv_RemarksNo = 8;
+          a_pdat.b_Csv_RemarksNo = LdDat_cls.ALM_MSG_STOP;
         }
         a_pdat.CsvLog_Add(100000);
       }
@@ -169,7 +169,7 @@ namespace VeltaRia {
         a_pdat.g_Req_InpOff = false;
         // Remark 9 is a normal sequence completion, so the plain OFF log line is not written for
         // it.
-        if (a_pdat.b_Csv_RemarksNo != 9) {
+        if (a_pdat.b_Csv_RemarksNo != LdDat_cls.ALM_MSG_SEQ_END) {
           Bk_Set_LogMsgStr("1", b_UnitNo, s_Run_Msg[41] + "OFF");
         }
         a_pdat.b_ExecEnb = false;
@@ -447,7 +447,7 @@ namespace VeltaRia {
         Bk_Seq_NextProg(ref a_pdat, 0);
         return Bk_Sequence_NextStart(ref a_pdat);
       }
-      a_pdat.b_Csv_RemarksNo = 9;
+      a_pdat.b_Csv_RemarksNo = LdDat_cls.ALM_MSG_SEQ_END;
       return true;
     }
     /// <summary>
@@ -528,7 +528,7 @@ namespace VeltaRia {
       return a_if.Chk_IfStr();
     }
     void Bk_QueryDataError(ref int a_ste, ref LdDat_cls a_pdat) {
-      a_pdat.b_Csv_RemarksNo = 6;   //スレーブ異常
+      a_pdat.b_Csv_RemarksNo = LdDat_cls.ALM_MSG_RCV;   //スレーブ異常
       Bk_Set_LogMsgStr("7", b_UnitNo, s_Run_Msg[0x38]);
       Bk_Comm_SendText(COM_INP_OFF);
       Bk_UnitWait_Start();
