@@ -121,7 +121,7 @@ namespace VeltaRia {
             //タイマー減算し、ゼロになったら終了
             if (1 > --a_pdat.b_Off_Timer) {
               end_cond = true;
-              Bk_Set_LogMsgStr("5", b_UnitNo, s_Run_Msg[LD_SC_PHBW]);
+              Bk_Set_LogMsgStr("5", b_UnitNo, s_Run_Msg[33]);
               // A remark number that is already set is kept. Remark 7 is only the default for an
               // OFF-timer end.
               if (a_pdat.b_Csv_RemarksNo == 0) {
@@ -509,7 +509,7 @@ namespace VeltaRia {
     }
     void Bk_Set_TimeOutErrMsg(int uno, int a_ste) {
       if (a_ste == ST_OPEN_SRNO) {
-        Bk_Set_LogMsgStr("5", uno, s_Run_Msg[0x23]);
+        Bk_Set_LogMsgStr("5", uno, s_Run_Msg[35]);
       }
       else {
         // The state code is shown as three hex digits, for example 0x213 appears as "[x213]".
@@ -529,7 +529,7 @@ namespace VeltaRia {
     }
     void Bk_QueryDataError(ref int a_ste, ref LdDat_cls a_pdat) {
       a_pdat.b_Csv_RemarksNo = LdDat_cls.ALM_MSG_RCV;   //スレーブ異常
-      Bk_Set_LogMsgStr("7", b_UnitNo, s_Run_Msg[0x38]);
+      Bk_Set_LogMsgStr("7", b_UnitNo, s_Run_Msg[56]);
       Bk_Comm_SendText(COM_INP_OFF);
       Bk_UnitWait_Start();
       a_ste = ST_CLOSE_OFF;

@@ -59,7 +59,7 @@ namespace VeltaRia
         private void SE_Exe_Stop_bt_Click(object sender, EventArgs e)
         {
             int n = Get_FuncName2ChNo(((Button)sender).Name, 2);
-            if (!YesNo_ChkMessageBox("CH " + (n + 1).ToString() + s_Run_Msg[LD_SQ_MODE]))
+            if (!YesNo_ChkMessageBox("CH " + (n + 1).ToString() + s_Run_Msg[21]))
             {
                 return;
             }
