@@ -401,8 +401,7 @@ namespace VeltaRia
         }
         private void PE_Set_CcCF_txt_Leave(object sender, EventArgs e)
         {
-            TextBox txt = (TextBox)sender;
-            Update_Cc_CF_Val(txt);
+            Update_Cc_CF_Val((TextBox)sender);
         }
         private void Update_Cc_CF_Val(TextBox txt)
         {
@@ -445,8 +444,7 @@ namespace VeltaRia
         }
         private void PE_Set_CcPF_txt_Leave(object sender, EventArgs e)
         {
-            TextBox txt = (TextBox)sender;
-            Update_Cc_PF_Val(txt);
+            Update_Cc_PF_Val((TextBox)sender);
         }
         private void Update_Cc_PF_Val(TextBox txt)
         {
@@ -628,8 +626,7 @@ namespace VeltaRia
             //エラー除く為に先に大きい方から削除する
             for (int i = s_PE_ProgRow.Count; 0 < i--; )
             {
-                int n = s_PE_ProgRow[i];
-                PE_StpDat_dgv.Rows.RemoveAt(n);
+                PE_StpDat_dgv.Rows.RemoveAt(s_PE_ProgRow[i]);
             }
             s_PE_Stp_Row = GetDgv_SelectRow(PE_StpDat_dgv);
             // When nothing is left selected, the cursor moves to the END row; CurrentCell is
@@ -649,8 +646,7 @@ namespace VeltaRia
             // The END row (last index) is never collected, so copy and delete cannot take it.
             int max = PE_StpDat_dgv.RowCount - 1;
             s_PE_ProgRow.Clear();
-            DataGridViewSelectedRowCollection rows = PE_StpDat_dgv.SelectedRows;
-            foreach (DataGridViewRow r in rows)
+            foreach (DataGridViewRow r in PE_StpDat_dgv.SelectedRows)
             {
                 if (r.Index < max)
                 {
@@ -871,8 +867,7 @@ namespace VeltaRia
             string[] ss = msg.Split(':');
             double val = 0;
             int ix, ii;
-            string sel = PE_Set_Time_cmb.Text;
-            switch (sel)
+            switch (PE_Set_Time_cmb.Text)
             {
                 case "m":  //"変数表示"
                     // With a colon the text is minutes:seconds, e.g. "2:05.3" gives 125.3; without
