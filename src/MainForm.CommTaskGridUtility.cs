@@ -300,23 +300,23 @@ namespace VeltaRia {
       s_CS_Conn_dat[8, ch] = "";
     }
     void Bk_Debug_ErrorChk() {
-      LdDat_cls s_LD_DAT = s_LdDat[b_UnitNo];
-      Tcp_Com s_TCP_IF = s_Tcp_If[b_UnitNo];
+      LdDat_cls ld = s_LdDat[b_UnitNo];
+      Tcp_Com tf = s_Tcp_If[b_UnitNo];
       //エラーチェック
       Bk_Comm_SendText("ERR?");
       Bk_UnitWait_Start();
       // Polls for up to 1500 ms while blocking the caller. Only the reply "20" is followed by CLR.
-      while (s_LD_DAT.b_UnitWait.ElapsedMilliseconds < 1500) {
-        s_TCP_IF.If_ReadScan();
-        if (s_TCP_IF.Chk_IfStr()) {
-          s_LD_DAT.b_UnitWait.Stop();
-          if (s_TCP_IF.Get_IfReceiveStr() == "20") {
+      while (ld.b_UnitWait.ElapsedMilliseconds < 1500) {
+        tf.If_ReadScan();
+        if (tf.Chk_IfStr()) {
+          ld.b_UnitWait.Stop();
+          if (tf.Get_IfReceiveStr() == "20") {
             Bk_Comm_SendText("CLR");
           }
           return;
         }
       }
-      s_LD_DAT.b_UnitWait.Stop();
+      ld.b_UnitWait.Stop();
     }
     /// <summary>
     /// Searches programs no to 6 and loads the first one that has steps, skipping empty ones.
