@@ -138,7 +138,6 @@ namespace VeltaRia
         * ビューの更新、OnTimer内で直接アップデート
         **********************************************/
 
-        private const int LD_SQ_PHBW = 0x19;
         private const int MO_MONI_XW_SINGLE = 90;
         private const int MO_MONI_XW_THREE = 70;
         private string[,] s_MO_Moni_dsp;
@@ -160,7 +159,7 @@ namespace VeltaRia
             // モニター (Monitor-Table)
             MO_Moni_dgv.ColumnHeadersVisible = false;
             Create_DefDgv(
-                 LD_SQ_PHBW, 10, 10
+                 25, 10, 10
                  , false, MO_Moni_dgv);
 
             Init_DspArray(MO_Moni_dgv, ref s_MO_Moni_dat);
@@ -196,7 +195,7 @@ namespace VeltaRia
             // インフォメーション
             MO_Info_dgv.ColumnHeadersVisible = false;
             Create_DefDgv(
-                 LD_SQ_PHBW, 11, 11
+                 25, 11, 11
                  , false, MO_Info_dgv);
 
             Init_DspArray(MO_Info_dgv, ref s_MO_Info_dat);

@@ -680,7 +680,6 @@ namespace VeltaRia
         }
         //　ログメッセージ（1:通常, 5:終了・接続失敗 → 警告一覧にも, 7:エラー → エラー履歴と警告一覧にも）
         //
-        private const int LOG_ERR_MAX = 500;
         private List<string> s_SL_MassLog = new List<string>();
         private List<string> s_SL_ErrLog = new List<string>();
         void Set_LogMessage(int level, string msg)
@@ -804,9 +803,8 @@ namespace VeltaRia
                     s_LdDat[i].g_Req_Close = true;
                 }
             }
-            // LOG_ERR_MAX is reused here as a wait in milliseconds, and this call blocks the UI
-            // thread for that duration.
-            Thread.Sleep(LOG_ERR_MAX);  //wait Normal
+            // This call blocks the UI thread for half a second.
+            Thread.Sleep(500);  //wait Normal
 
             d_Deb_IfMode = SL_Deb_IF_chk.Checked;
 
