@@ -139,14 +139,14 @@ namespace VeltaRia
             if (sa[0].Trim().Length == 0) { return true; }
             // This count check comes after the blank test, so a blank row with fewer than four
             // fields is still accepted.
-            if (sa.Length < 4) { return Set_PatErrMsg(row, 0, (int)ProgErrSub_id.head); }
+            if (sa.Length < 4) { return Set_PatErrMsg(row, 0, (int)ProgErrSub_id.format); }
             double wk = 0.0;
             int wi1 = 0, wi2 = 0;
 
-            if (double.TryParse(sa[0], out wk) == false) { return Set_PatErrMsg(row, (int)ProgErrStep_id.time, 1); }
-            if (double.TryParse(sa[1], out val) == false) { return Set_PatErrMsg(row, (int)ProgErrStep_id.val, 1); }
-            if (int.TryParse(sa[2], out wi1) == false) { return Set_PatErrMsg(row, 3, 1); }
-            if (int.TryParse(sa[3], out wi2) == false) { return Set_PatErrMsg(row, 4, 1); }
+            if (double.TryParse(sa[0], out wk) == false) { return Set_PatErrMsg(row, (int)ProgErrStep_id.time, (int)ProgErrSub_id.number); }
+            if (double.TryParse(sa[1], out val) == false) { return Set_PatErrMsg(row, (int)ProgErrStep_id.val, (int)ProgErrSub_id.number); }
+            if (int.TryParse(sa[2], out wi1) == false) { return Set_PatErrMsg(row, 3, (int)ProgErrSub_id.number); }
+            if (int.TryParse(sa[3], out wi2) == false) { return Set_PatErrMsg(row, 4, (int)ProgErrSub_id.number); }
 
             // Adds 0.0001 so a value like 1.3 that parses just below its decimal still splits into
             // 1 s and 3 tenths instead of 1 s and 2; e.g. 2.5 becomes 2.5001, giving dsec 2 and

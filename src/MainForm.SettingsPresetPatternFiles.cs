@@ -23,7 +23,7 @@ namespace VeltaRia
                 wp = new StreamWriter(fname, false, Encoding.UTF8);
 
                 // The header line holds the software name, then two version fields.
-                // Load_PrisetFile takes the third tab field as the version.
+                // Read_StgFile takes the third tab field as the version.
                 wp.WriteLine(SOFTWARE_NAME + "\t" + "1.01" + "\t" + "101");
 
                 // Single-value keys use 0 as the index field. This keeps every line in the form
@@ -598,7 +598,7 @@ namespace VeltaRia
             {
                 PE_Init_TestConditions();
                 PE_StpDat_dgv.Rows.Clear();
-                Disp_Message((int)LdData_id.SYSTEM_, s_Run_Msg[(int)FormMsg_id.load_error] + s_PE_LoadErr);
+                Disp_Message(0, s_Run_Msg[(int)FormMsg_id.load_error] + s_PE_LoadErr);
             }
             // This runs on both paths, so the grid always has at least one row and cell [0,0]
             // exists.
@@ -832,9 +832,9 @@ namespace VeltaRia
             int row = ldch.g_ProgStep[no].Count();
             if (PE_STPDAT_MAX <= row)
             {
-                // Reaching PE_STPDAT_MAX reports a header error. Read_PatStep returns false at the
+                // Reaching PE_STPDAT_MAX reports a step-count error. Read_PatStep returns false at the
                 // same limit without adding a message.
-                return Set_PatErrMsg(LD_SQ_MODE, (int)ProgErrSub_id.head);
+                return Set_PatErrMsg(21, (int)ProgErrSub_id.format);
             }
 
             int itime = 0;
@@ -849,7 +849,7 @@ namespace VeltaRia
                         // when writing.
                         if (1 > itime || 99999 < itime)
                         {
-                            return Set_PatErrMsg(row, (int)ProgErrStep_id.time, (int)ProgErrSub_id.power);
+                            return Set_PatErrMsg(row, (int)ProgErrStep_id.time, (int)ProgErrSub_id.range);
                         }
                         break;
 
@@ -860,7 +860,7 @@ namespace VeltaRia
                         itime = itime * 60 + rtime * 6;
                         if (6 > itime || 59994 < itime)
                         {
-                            return Set_PatErrMsg(row, (int)ProgErrStep_id.time, (int)ProgErrSub_id.power);
+                            return Set_PatErrMsg(row, (int)ProgErrStep_id.time, (int)ProgErrSub_id.range);
                         }
                         break;
 
@@ -870,7 +870,7 @@ namespace VeltaRia
                         itime = itime * 3600 + rtime * 360;
                         if (360 > itime || 3599640 < itime)
                         {
-                            return Set_PatErrMsg(row, (int)ProgErrStep_id.time, (int)ProgErrSub_id.power);
+                            return Set_PatErrMsg(row, (int)ProgErrStep_id.time, (int)ProgErrSub_id.range);
                         }
                         break;
                 };
@@ -882,7 +882,7 @@ namespace VeltaRia
                 // in ldch.
                 if (!ldch.Chk_LoadValue(ldch.g_Pg_Mode.ToUpper(), ldch.g_Pg_val))
                 {
-                    return Set_PatErrMsg(row, (int)ProgErrStep_id.val, (int)ProgErrSub_id.power);
+                    return Set_PatErrMsg(row, (int)ProgErrStep_id.val, (int)ProgErrSub_id.range);
                 }
             }
             // The raw line is kept, not the parsed values. Get_ProgStep parses it again each time
@@ -918,10 +918,9 @@ namespace VeltaRia
         private string s_PE_Name_Str = "";
         private string s_ReadErr_Msg = "";
         private enum FormMsg_id { none_setting = 15, load_error = 16 }
-        private enum LdData_id { SYSTEM_ = 0 }
         private enum ProgErrMain_id { header = 0, Version = 1, Timeunit = 2, Cycle = 3 }
         private enum ProgErrStep_id { time = 1, val = 2 }
-        private enum ProgErrSub_id { head = 0, Cyclecnt = 1, power = 2, Timeunit = 3 }
+        private enum ProgErrSub_id { format = 0, number = 1, range = 2, select = 3 }
         private string[] s_PrgErrMain_Msg = new string[] {
             "ヘッダー", "バージョン", "時間単位", "サイクル数",
             "2行目の項目数", "周波数", "C.F.", "P.F.", "CP応答", "モード",
@@ -933,7 +932,7 @@ namespace VeltaRia
 
         private bool Set_PatErrMsg(int mno)
         {
-            s_PE_LoadErr = s_PE_LoadErr + "\r\n　" + s_PrgErrMain_Msg[mno] + s_PrgErrSub_Msg[(int)ProgErrSub_id.head];
+            s_PE_LoadErr = s_PE_LoadErr + "\r\n　" + s_PrgErrMain_Msg[mno] + s_PrgErrSub_Msg[(int)ProgErrSub_id.format];
             return false;
         }
         private bool Set_PatErrMsg(int mno, int sno)
@@ -950,20 +949,20 @@ namespace VeltaRia
         private bool Chk_PatRow1(string str, ref string tim, ref int cyc)
         {
             string[] item = str.Split(',');
-            if (item.Length < 4) { return Set_PatErrMsg((int)ProgErrMain_id.header, (int)ProgErrSub_id.head); }
-            if (item[0].Trim() != PATTTERN_HEAD) { return Set_PatErrMsg((int)ProgErrMain_id.header, (int)ProgErrSub_id.head); }
+            if (item.Length < 4) { return Set_PatErrMsg((int)ProgErrMain_id.header, (int)ProgErrSub_id.format); }
+            if (item[0].Trim() != PATTTERN_HEAD) { return Set_PatErrMsg((int)ProgErrMain_id.header, (int)ProgErrSub_id.format); }
 
-            if (item[1].Trim() != "F1") { return Set_PatErrMsg((int)ProgErrMain_id.Version, (int)ProgErrSub_id.head); }
+            if (item[1].Trim() != "F1") { return Set_PatErrMsg((int)ProgErrMain_id.Version, (int)ProgErrSub_id.format); }
 
             // The time unit is compared in lower case, so "S" and "s" are accepted alike.
             tim = item[2].Trim().ToLower();
-            if (tim != "s" && tim != "m" && tim != "h") { return Set_PatErrMsg((int)ProgErrMain_id.Timeunit, (int)ProgErrSub_id.Timeunit); }
+            if (tim != "s" && tim != "m" && tim != "h") { return Set_PatErrMsg((int)ProgErrMain_id.Timeunit, (int)ProgErrSub_id.select); }
             // int.TryParse with default styles accepts surrounding spaces, so the untrimmed field
             // still parses.
-            if (!int.TryParse(item[3], out cyc)) { return Set_PatErrMsg((int)ProgErrMain_id.Cycle, (int)ProgErrSub_id.Cyclecnt); }
+            if (!int.TryParse(item[3], out cyc)) { return Set_PatErrMsg((int)ProgErrMain_id.Cycle, (int)ProgErrSub_id.number); }
             // The cycle count must be between 1 and PE_CYCLE_MAX. The value was already stored
             // through ref before this check.
-            if (1 > cyc || PE_CYCLE_MAX < cyc) { return Set_PatErrMsg((int)ProgErrMain_id.Cycle, (int)ProgErrSub_id.power); }
+            if (1 > cyc || PE_CYCLE_MAX < cyc) { return Set_PatErrMsg((int)ProgErrMain_id.Cycle, (int)ProgErrSub_id.range); }
             return true;
         }
     }
