@@ -1583,8 +1583,8 @@ namespace VeltaRia
 
             g_Now_Save = save;
             g_CsvSave_Cnt = 0;
-            // The seconds are cut off so that file names and the elapsed-time base fall on whole
-            // seconds.
+            // The fraction of a second is cut off so that file names and the elapsed-time base
+            // fall on whole seconds.
             g_MsNow_Dtm = new DateTime(yr, ms, dy, hr, mn, se);
 
             g_Now_Etime = 0;
