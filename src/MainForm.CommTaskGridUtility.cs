@@ -217,7 +217,7 @@ namespace VeltaRia {
     /// Step machine for sending settings. Odd states send one command and move to the following
     /// even state. The even states fall into the default branch and wait 80 ms before moving on. An
     /// empty command skips the wait by adding 2. States 21 and 31 are the entry points LD_SQ_MODE
-    /// and LD_SC_VALU, and 0x63 ends the machine and resets it to 0.
+    /// and LD_SC_VALU, and LD_END_STP ends the machine and resets it to 0.
     /// </summary>
     void Bk_ManuSet_ComSend(ref int a_ste, ref LdDat_cls a_pdat, ref Tcp_Com a_if) {
       string msg = "";
@@ -257,8 +257,8 @@ namespace VeltaRia {
             a_pdat.b_InitState = LD_END_STP;
             return;
           }
-        case LD_SQ_MODE: msg = a_pdat.GetCom_Mode(); break; //(LD_SQ_MODE)
-        case LD_SQ_VALU: msg = a_pdat.GetCom_Set_Data(true); break; //(LD_SQ_VALU)
+        case LD_SQ_MODE: msg = a_pdat.GetCom_Mode(); break;
+        case LD_SQ_VALU: msg = a_pdat.GetCom_Set_Data(true); break;
         case 25: msg = a_pdat.GetCom_Phase_Bw(); break;
         // A sequence start runs once its settings are out; a mode change inside a run does not.
         case 27:
@@ -267,9 +267,9 @@ namespace VeltaRia {
           }
           a_pdat.b_InitState = LD_END_STP;
           return;
-        case LD_SC_VALU: msg = a_pdat.GetCom_Set_Data(false); break; //(LD_SC_VALU)
-        case LD_SC_PHBW: msg = a_pdat.GetCom_Phase_Bw(); break; //(LD_SC_PHBW)
-        case LD_SC__END: a_pdat.b_InitState = LD_END_STP; return;  //LD_SC__END
+        case LD_SC_VALU: msg = a_pdat.GetCom_Set_Data(false); break;
+        case LD_SC_PHBW: msg = a_pdat.GetCom_Phase_Bw(); break;
+        case LD_SC__END: a_pdat.b_InitState = LD_END_STP; return;
         case LD_END_STP:
           a_pdat.b_InitState = 0;
           a_pdat.SendWaitT_Stop();
